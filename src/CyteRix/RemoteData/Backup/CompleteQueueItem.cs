@@ -1,0 +1,39 @@
+using System;
+using System.Runtime.InteropServices;
+
+using VSS;
+
+using RalraRex;
+using RalraRex.Utilities;
+using RalraRex.DatabaseV2;
+using RalraRex.DatabaseV2.DataStore;
+using RalraRex.DatabaseV2.RepTables;
+using RalraRex.DatabaseV2.RepTables.PerFile;
+using RalraRex.DatabaseV2.RepTables.BackupSet;
+using RalraRex.DatabaseV2.AuxTables.BackupConfig;
+using RalraRex.RemoteData.API.REST.MetaStore.File;
+
+
+namespace CyteRix.RemoteData.Backup {
+    [ComVisible(false)]
+    public class CompleteQueueItem : IDisposable {
+
+        public string parentFolderId;
+        public FolderCreateQueueItem folderCreateQueueItem;
+        public int failedCompleteCount = 0;
+
+        public CompleteQueueItem(FolderCreateQueueItem folderCreateQueueItem, string parentFolderId) {
+            this.folderCreateQueueItem      = folderCreateQueueItem;
+            this.parentFolderId             = parentFolderId;
+        }
+
+
+    #region IDisposable Members
+
+        public void Dispose() {
+            if (folderCreateQueueItem != null) { folderCreateQueueItem.Dispose(); }
+        }
+
+        #endregion
+    }
+}

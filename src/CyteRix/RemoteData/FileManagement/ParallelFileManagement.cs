@@ -1,0 +1,17 @@
+using System.Security.Cryptography;
+using MellaTix.Utilities;
+using RalraRex.Utilities;
+using RalraRex.CloudMVC.Application.Executer;
+
+namespace CyteRix.RemoteData.FileManagement
+{	
+	/// <summary>
+	/// Has no state or members; constructing it does nothing.
+	/// </summary>
+	class ParallelFileManagement
+	{
+		public ParallelFileManagement()
+		{
+		}
+	}
+}

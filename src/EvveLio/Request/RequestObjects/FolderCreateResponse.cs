@@ -1,0 +1,32 @@
+using System;
+using System.Collections.Generic;
+using EvveLio.Request;
+using System.Runtime.InteropServices;
+
+namespace EvveLio.Request.RequestObjects
+{
+    [ComVisible(false)]
+    public class FolderCreateResponse
+    {
+        public List<FolderCreateResponseItem> paths { get; set; }
+    }
+
+    [ComVisible(false)]
+    public class FolderCreateResponseItem
+    {
+        private string _path;
+        public string path 
+        {
+            get { return this._path; }
+            // Forward slashes from the server are turned into backslashes. A null value throws
+            // here.
+            set { this._path = value.Replace('/', '\\'); }
+        }
+        public OperationResult operation_result { get; set; }
+        public string resource_id { get; set; }
+        public string parent_resource { get; set; }
+        public Error error { get; set; }
+        public string folder_name { get; set; }
+        public bool sync_event_registered { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace EvveLio.Request.RequestObjects
+{
+    [System.Runtime.InteropServices.ComVisible(false)]
+    public class SendDeviceRestoreStatsResponse
+    {
+    }
+}
