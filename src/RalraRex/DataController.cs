@@ -20,8 +20,30 @@ namespace RalraRex
             try
             {
                 db = new SQLiteConnection("Data Source=" + databaseLocation);
+                applySchema(databaseLocation);
             }
             catch (Exception e) { }
+        }
+
+        private static readonly System.Collections.Generic.HashSet<string> schemaApplied = new System.Collections.Generic.HashSet<string>();
+
+        /// <summary>
+        /// Creates the database's folder and tables the first time this process opens it.
+        /// </summary>
+        private void applySchema(string databaseLocation)
+        {
+            lock (schemaApplied)
+            {
+                if (!schemaApplied.Add(databaseLocation)) return;
+                System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(databaseLocation));
+                OpenDB();
+                using (var command = GetEmptyCommand())
+                {
+                    command.CommandText = DatabaseSchema.Tables[_database];
+                    if (command.CommandText.Length > 0) command.ExecuteNonQuery();
+                }
+                CloseDB();
+            }
         }
 
         #region database operations

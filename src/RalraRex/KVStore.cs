@@ -26,7 +26,8 @@ namespace RalraRex
             ManualPauseState,
             ScreenSaverActive,
             DefaultHTTP,
-            TokenType
+            TokenType,
+            ManualBackupState
         }
 
         /// <summary>

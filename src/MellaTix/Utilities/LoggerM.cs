@@ -8,7 +8,7 @@ using System.Runtime.InteropServices;
 namespace MellaTix.Utilities
 {
 	[ComVisibleAttribute(false)]
-	public static class LoggerM
+	public class LoggerM
 	{
 		// True for logging operation
 		// False to disable so no overhead. Used for releasing purpose
@@ -42,7 +42,11 @@ namespace MellaTix.Utilities
             UPLOADER,
             DOWNLOADER,
             SIGNUP_WIZ_CRASH,
-            SERVER_DECODE_LOG
+            SERVER_DECODE_LOG,
+            SYNC,
+            DEBUG_INFO,
+            DRAG_DROP,
+            KEYCACHE
 		};
 
 		public static void logException(Exception ex, LogFile source)

@@ -3,7 +3,6 @@ using RalraRex.Database;
 using RalraRex.RemoteData.FileManagement;
 using RalraRex.Utilities;
 using EvveLio.Request.RequestObjects;
-using EvveLio.Support;
 using MellaTix;
 using MellaTix.Utilities;
 

@@ -6,7 +6,6 @@ using System.Management;
 #endif
 using System.Runtime.InteropServices;
 using System.Security.Cryptography;
-using MellaTix.Security;
 using MellaTix.Utilities;
 namespace RalraRex.Win32
 {

@@ -231,7 +231,7 @@ namespace RalraRex.RemoteData.Backup
 
                 if (_dragDropBackup == false)
                 {
-                    KVStore.SetValue(RalraRex.DatabaseV2.KVStore.KVKey.ManualBackupState, true.ToString());                    
+                    KVStore.SetValue(KVStore.KVKey.ManualBackupState, true.ToString());                    
                 }
 
                 //make sure the account is trial

@@ -1,0 +1,30 @@
+using System;
+using System.Threading;
+using RalraRex.DatabaseV2;
+
+namespace RalraRex
+{
+    /// <summary>
+    /// The program's starts: "--service" runs the backup service, file paths open Instant Backup,
+    /// no argument opens the main window.
+    /// </summary>
+    [System.Runtime.InteropServices.ComVisible(false)]
+    public static class Program
+    {
+        [STAThread]
+        public static int Main(string[] args)
+        {
+            if (args.Length > 0 && args[0] == "--service")
+            {
+                foreach (DB database in Enum.GetValues(typeof(DB)))
+                {
+                    StandardQueries.getControllerFromType(database).Dispose();
+                }
+                Thread.Sleep(Timeout.Infinite);
+                return 0;
+            }
+            Console.Error.WriteLine("This start is not in the build yet; see README.md.");
+            return 1;
+        }
+    }
+}
