@@ -17,7 +17,7 @@ using RalraRex.InterApp.Remoting.ClientServer;
 using RalraRex.InterApp.Remoting;
 using RalraRex.InterApp.Remoting.RemotedObjects;
 
-namespace CyteRix.GlobalSettings
+namespace RalraRex
 {
     [ComVisibleAttribute(false)]
     public class Settings
@@ -67,7 +67,7 @@ namespace CyteRix.GlobalSettings
                     }
 
                     //Sync settings.
-                    if ((Environment.TickCount - lastSettingsUpdate) > (10 * 60 * 1000))
+                    if (lastSettingsUpdate == 0 || (Environment.TickCount - lastSettingsUpdate) > (10 * 60 * 1000))
                     {
                         // Usage and account details are fetched at most every ten minutes.
                         // Licences and external drives are added only when their last successful
@@ -315,11 +315,8 @@ namespace CyteRix.GlobalSettings
                 var saveParam = new RalraRex.DatabaseV2.settings();
                 saveParam.Populate(key.ToString(), value);
 
-                dc.Dispose();
-                // saveParam.Save receives dc after dc.Dispose() has already run on the line above,
-                // so keep these two calls in this order only together with whatever Save does with
-                // a disposed controller.
                 int ret = saveParam.Save(dc);
+                dc.Dispose();
 
                 try
                 {
@@ -559,10 +556,8 @@ namespace CyteRix.GlobalSettings
 
                     if (settingsConsumer == SettingsConsumer.APP)
                     {
-                        // UpgradedFromTrial is raised without a null check, so it throws when it
-                        // has no subscribers; the catch below logs that, and the service start and
-                        // backup start are then skipped.
-                        UpgradedFromTrial(null, new EventArgs());
+                        if (UpgradedFromTrial != null)
+                            UpgradedFromTrial(null, new EventArgs());
 
                         ServiceStarter.startService(true);
                         SafeClientCommands.runSafeCommandAsync(SafeClientCommands.COMMAND.START_BACKUP);
@@ -1000,7 +995,8 @@ namespace CyteRix.GlobalSettings
             HasActiveSubscription,
             LastInvitationPopup,
             AccountDeleted,
-            AllowBackupCompleteReport
+            AllowBackupCompleteReport,
+            BackupCurrentState
         }
 
         public enum SettingsConsumer
