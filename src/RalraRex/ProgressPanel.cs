@@ -8,7 +8,7 @@ using System.Threading;
 using CyteRix.InterApp.Remoting.RemotedObjects;
 using System.ComponentModel;
 
-namespace RalraRex
+namespace RalraRex.Panels
 {
     [ComVisible(false)]
     public class ProgressPanel : Controls.SkinV2.Panel
