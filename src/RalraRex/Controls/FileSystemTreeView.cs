@@ -117,7 +117,7 @@ namespace RalraRex.Controls
             userHomeFolderTN.ImageKey = userHomeFolderTN.SelectedImageKey = "userfolder";
 
 
-            Folder userHomeFolder = new Folder(System.Environment.ExpandEnvironmentVariables("%USERPROFILE%"));
+            Folder userHomeFolder = new Folder(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile));
             userHomeFolderTN.Tag = userHomeFolder;
             userHomeFolder.populate();
             userHomeFolder.genreteTreeView(userHomeFolderTN);
@@ -146,8 +146,8 @@ namespace RalraRex.Controls
                     state = (int)_statePersistance.getDirCheckState(driveFolder.path);
                     assignState(drive_treeNode, state);
                     drive_treeNode.ImageKey = drive_treeNode.SelectedImageKey = "disk";
-                    // Only the drive letter is compared with %homedrive%.
-                    if (Environment.ExpandEnvironmentVariables("%homedrive%").StartsWith(driveFolder.path.Substring(0, 1)))
+                    // The drive whose root begins the user's home folder is the home disk.
+                    if (userHomeFolder.path.StartsWith(driveFolder.path, StringComparison.OrdinalIgnoreCase))
                     {
                         drive_treeNode.ImageKey = drive_treeNode.SelectedImageKey = "homeDisk";
                     }
@@ -622,9 +622,9 @@ namespace RalraRex.Controls
                 if (aspd.DialogResult == System.Windows.Forms.DialogResult.OK)
                 {
                     NetworkShareCredential sc = aspd.NetworkShareCredential;
-                    Settings.networkShareACL.Add(sc);
                     removeNetworkNodes(sc.sharePath);
                     addNetworkPathToTreeView(sc);
+                    Settings.networkShareACL.Add(sc);
                     Settings.SetValue(Settings.SettingKey.NAL, Settings.networkShareACL.protect(Settings.cachedSettings.ComputerIdentity));
                 }
             }
@@ -658,6 +658,7 @@ namespace RalraRex.Controls
                     }
                 }
             }
+            nodeRemoveIndexes.Reverse();
             foreach (int removeIndex in nodeRemoveIndexes)
             {
                 try

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Drawing;
 using System.Windows.Forms;
 using RalraRex.Models;
-using RalraRex.Agents;
 using RalraRex.Components;
 
 namespace RalraRex.Controls
