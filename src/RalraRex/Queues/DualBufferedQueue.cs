@@ -60,6 +60,7 @@ namespace RalraRex.Queues
                     // makes the recursive call start a fresh one.
                     currentWriteQueue = null;
                     Add(item);
+                    return;
                 }
 
                 currentWriteQueue.AddQueueItem(item);

@@ -34,13 +34,9 @@ namespace RalraRex.Utilities
             IntPtr hFile = HANDLE_INVALID;
             try
             {
-                WIN32_FIND_DATAW wfd;
-
-                hFile = FindFirstFileW(directory + @"\*", out wfd);
-
-                if (hFile != HANDLE_INVALID)
+                // kernel32's FindFirstFileW is absent under Mono: the entries come from System.IO.
                 {
-                    do
+                    foreach (FileSystemInfo wfd in new DirectoryInfo(directory).EnumerateFileSystemInfos())
                     {
                         // Check stop flag
                         if (stopFlag)
@@ -54,23 +50,29 @@ namespace RalraRex.Utilities
                             pauseHandle.WaitOne();
                         }
 
-                        if (wfd.cFileName == ".")
+                        if (wfd.Name == ".")
                         {
                             continue; // current
                         }
-                        if (wfd.cFileName == "..")
+                        if (wfd.Name == "..")
                         {
                             continue; // parent
                         }
 
-                        string fullPathName = directory + (directory.EndsWith(@"\") ? "" : @"\") + wfd.cFileName;
+                        string fullPathName = directory + (directory.EndsWith(@"\") ? "" : @"\") + wfd.Name;
 
                         bool isDirectory = false;
                         bool continueProcessing = true;
 
-                        if ((wfd.dwFileAttributes & FileAttributes.Directory) != 0)
+                        if ((wfd.Attributes & FileAttributes.Directory) != 0)
                         {
                             isDirectory = true;
+
+                            // A link to a folder is not followed: links can lead back up the tree.
+                            if ((wfd.Attributes & FileAttributes.ReparsePoint) != 0)
+                            {
+                                continue;
+                            }
 
                             if (!dirGoNoGo(fullPathName))
                             {
@@ -83,7 +85,7 @@ namespace RalraRex.Utilities
                             }
                             else
                             {
-                                return true;
+                                return false;
                             }
                         }
 
@@ -91,13 +93,13 @@ namespace RalraRex.Utilities
                         {
                             continueProcessing = fileHandler(new Info()
                             {
-                                CreatedDate = convertFileTime(wfd.ftCreationTime),
-                                ModifiedDate = convertFileTime(wfd.ftLastWriteTime),
+                                CreatedDate = wfd.CreationTime,
+                                ModifiedDate = wfd.LastWriteTime,
                                 IsDirectory = isDirectory,
                                 Path = fullPathName,
-                                Size = wfd.nFileSizeLow + wfd.nFileSizeHigh * 4L * 1024L * 1024L * 1024L,
-                                FileName = wfd.cFileName,
-                                FileAttributes=wfd.dwFileAttributes
+                                Size = ((FileInfo)wfd).Length,
+                                FileName = wfd.Name,
+                                FileAttributes=wfd.Attributes
                             });
                         }
                         catch(Exception ex)
@@ -109,7 +111,7 @@ namespace RalraRex.Utilities
                         {
                             return true;
                         }
-                    } while (FindNextFile(hFile, out wfd));
+                    }
                 }
             }
             catch

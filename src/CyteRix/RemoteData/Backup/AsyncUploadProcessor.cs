@@ -4,7 +4,6 @@ using EvveLio.DataTransfer;
 using EvveLio.Request.RequestObjects;
 using CyteRix.PersistentDictionary;
 using CyteRix.RemoteData.FileManagement;
-using CyteRix.RemoteData.HashAndMatch;
 using Logger = RalraRex.Utilities.Logger;
 using CyteRix.RemoteData.VSS;
 using CyteRix.InterApp.Remoting.RemotedObjects;

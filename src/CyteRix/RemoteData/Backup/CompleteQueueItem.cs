@@ -6,12 +6,6 @@ using VSS;
 using RalraRex;
 using RalraRex.Utilities;
 using RalraRex.DatabaseV2;
-using RalraRex.DatabaseV2.DataStore;
-using RalraRex.DatabaseV2.RepTables;
-using RalraRex.DatabaseV2.RepTables.PerFile;
-using RalraRex.DatabaseV2.RepTables.BackupSet;
-using RalraRex.DatabaseV2.AuxTables.BackupConfig;
-using RalraRex.RemoteData.API.REST.MetaStore.File;
 
 
 namespace CyteRix.RemoteData.Backup {

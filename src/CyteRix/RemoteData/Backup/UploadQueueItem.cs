@@ -4,11 +4,7 @@ using EvveLio.DataTransfer;
 using VSS;
 using RalraRex;
 using RalraRex.DatabaseV2;
-using RalraRex.DatabaseV2.RepTables;
-using RalraRex.DatabaseV2.RepTables.PerFile;
-using RalraRex.DatabaseV2.RepTables.BackupSet;
 using System.IO;
-using RalraRex.DatabaseV2.DataStore;
 
 namespace CyteRix.RemoteData.Backup {
     [ComVisible(false)]

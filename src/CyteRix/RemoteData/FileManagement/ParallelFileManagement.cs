@@ -1,7 +1,6 @@
 using System.Security.Cryptography;
 using MellaTix.Utilities;
 using RalraRex.Utilities;
-using RalraRex.CloudMVC.Application.Executer;
 
 namespace CyteRix.RemoteData.FileManagement
 {	
