@@ -4,12 +4,12 @@ namespace EvveLio
     using System.Collections.Generic;
     using System.Linq;
     using EvveLio.Request;
-    using EvveLio.ControlLib;
     using EvveLio.DataTransfer;
     using System.Xml.Schema;
     using System.Xml.Serialization;
     using EvveLio.Request.RequestObjects;
     using System.Net;
+    using Amazon.S3;
     using Amazon.S3.Model;
     using System.ComponentModel;
     using System.Reflection;
@@ -297,7 +297,7 @@ namespace EvveLio
             return request.execute(this.accessToken, this.tokenSecret, this.userId).result;
         }
 
-        public FileDatacheckResponse fileDataCheck(List<String> keysToCheck)
+        public FileDataCheckResponse fileDataCheck(List<String> keysToCheck)
         {
             FileDatacheckRequest request = new FileDatacheckRequest(keysToCheck);
             return request.execute(this.accessToken, this.tokenSecret, this.userId).result;
@@ -358,7 +358,7 @@ namespace EvveLio
             sigCheckList.Add(checksum + "." + sigHash);
 
             FileDatacheckRequest request = new FileDatacheckRequest(sigCheckList);
-            Response<FileDatacheckResponse> response = request.execute(this.accessToken, this.tokenSecret, this.userId);
+            Response<FileDataCheckResponse> response = request.execute(this.accessToken, this.tokenSecret, this.userId);
 
             // Content the server already holds is not uploaded again. Only the file-store record
             // below is created for it.
@@ -838,7 +838,7 @@ namespace EvveLio
         public ChangeLog getSyncChangeLog(double fromLastModified)
         {
 
-            SyncChangesRequest request = new SyncChangesRequest(fromLastModified);
+            SyncChangesRequest request = new SyncChangesRequest(fromLastModified, 250);
             ChangeLog events = request.execute(this.accessToken, this.tokenSecret, this.userId).result.events;
 
             // At 250 or more events, the incremental log is replaced by a full snapshot. The 250

@@ -1,4 +1,3 @@
-using Alphaleonis.Win32.Vss;
 using EvveLio;
 using System.Runtime.InteropServices;
 using EvveLio.Request.RequestObjects;

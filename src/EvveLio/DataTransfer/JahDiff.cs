@@ -168,6 +168,8 @@ namespace EvveLio.DataTransfer
             startInfo.WorkingDirectory = FileManager.getWorkingDir();
             // The executable must sit in the working directory.
             startInfo.FileName = FileManager.getWorkingDir().TrimEnd('\\') + "\\ValvaRo.exe";
+            // Without the bundled tool, librsync's rdiff on the PATH takes the same command line.
+            if (!File.Exists(startInfo.FileName)) startInfo.FileName = "rdiff";
             startInfo.Arguments = rDiffCommand + rDiffParams;
             try
             {

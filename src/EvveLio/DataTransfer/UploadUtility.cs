@@ -5,7 +5,6 @@ using Amazon;
 using Amazon.S3;
 using Amazon.S3.Util;
 using Amazon.S3.Model;
-using Amazon.S3.Events;
 using EvveLio.Request.RequestObjects;
 using Amazon.Runtime;
 using VSS;
@@ -54,6 +53,7 @@ namespace EvveLio.DataTransfer
 		private S3StorageClass _storageClass;
 		private string _checksum;
 		private volatile bool _runningProgressEvent;
+		private volatile bool _abortRequested;
 
 		public string bucketName { get { return _bucketName; } }
 		public bool usedMultiParts { get; set; }
@@ -77,8 +77,19 @@ namespace EvveLio.DataTransfer
 			if (amazonClient == null)
 			{
 				UploadCredentialsResponse creds = Client.getUploadCredentials(this._accessToken, tokenSecret, this._userId, false);
-				_currentClient = new Amazon.S3.AmazonS3Client(new SessionAWSCredentials(creds.key_id, creds.secret_key, creds.token));
+				_currentClient = newClient(creds);
 			}
+		}
+
+		/// <summary>
+		/// An S3 client for the upload credentials, at the service URL of the S3ServiceUrl setting.
+		/// </summary>
+		internal static AmazonS3Client newClient(UploadCredentialsResponse creds)
+		{
+			AmazonS3Config config = new AmazonS3Config() { ForcePathStyle = true, AuthenticationRegion = "us-east-1" };
+			string serviceUrl = System.Configuration.ConfigurationManager.AppSettings["S3ServiceUrl"];
+			if (!String.IsNullOrEmpty(serviceUrl)) config.ServiceURL = serviceUrl;
+			return new AmazonS3Client(new SessionAWSCredentials(creds.key_id, creds.secret_key, creds.token), config);
 		}
 
 		public IAsyncResult BeginUpload(AsyncCallback callback, object AsyncState)
@@ -120,20 +131,20 @@ namespace EvveLio.DataTransfer
 					// The MD5 is taken from the supplied hex checksum, so the service rejects the
 					// object if the bytes read differ from what was hashed.
 					PutObjectRequest request = new PutObjectRequest() 
-						{ AutoCloseStream = true, BucketName = this._bucketName, Key = this._resourceKey, StorageClass = this._storageClass, Timeout = 4 * 60 * 60 * 1000, GenerateMD5Digest = false, MD5Digest = Convert.ToBase64String(EvveLio.Utilities.Hex.toBytes(this._checksum)) };
+						{ AutoCloseStream = true, BucketName = this._bucketName, Key = this._resourceKey, StorageClass = this._storageClass, Timeout = TimeSpan.FromHours(4), MD5Digest = Convert.ToBase64String(EvveLio.Utilities.Hex.toBytes(this._checksum)) };
 
 					if (bytes)
 					{
-						((S3Request)request).WithInputStream(this._fileAccessor.getFileStream(this._filePath));
+						request.InputStream = this._fileAccessor.getFileStream(this._filePath);
 					}
 					else
 					{
-						request.WithFilePath(this._filePath);
+						request.FilePath = this._filePath;
 					}
 
 					// The single-part path reports progress with an increment of zero and the
 					// request's own running totals.
-					request.PutObjectProgressEvent += new EventHandler<PutObjectProgressArgs>(this.put_PutObjectProgressEvent);
+					request.StreamTransferProgress += new EventHandler<StreamTransferProgressArgs>(this.put_PutObjectProgressEvent);
 					try
 					{						
 						this._currentClient.PutObject(request);
@@ -144,12 +155,12 @@ namespace EvveLio.DataTransfer
 						// On a service error, fresh credentials are fetched (last argument true)
 						// and the PUT is retried once; a second failure reaches the outer catch.
 						UploadCredentialsResponse response = Client.getUploadCredentials(this._accessToken, this._tokenSecret, this._userId, true);
-						this._currentClient = new AmazonS3Client(new SessionAWSCredentials(response.key_id, response.secret_key, response.token));
+						this._currentClient = newClient(response);
 						// The stream was partly or fully consumed by the failed attempt and must
 						// be rewound before resending.
 						if (bytes)
 						{
-							((S3Request)request).InputStream.Position = 0;
+							request.InputStream.Position = 0;
 						}
 
 						this._currentClient.PutObject(request);
@@ -164,7 +175,7 @@ namespace EvveLio.DataTransfer
 					// 4 * 60 * 60 * 1000 = 14,400,000 ms per part request.
 					int timeout = 4 * 60 * 60 * 1000; // 4 hours
 
-					InitiateMultipartUploadRequest initRequest = new InitiateMultipartUploadRequest().WithBucketName(this._bucketName).WithKey(this._resourceKey).WithStorageClass(this._storageClass);
+					InitiateMultipartUploadRequest initRequest = new InitiateMultipartUploadRequest() { BucketName = this._bucketName, Key = this._resourceKey, StorageClass = this._storageClass };
 					InitiateMultipartUploadResponse initResponse = this._currentClient.InitiateMultipartUpload(initRequest);
 					// The upload id is kept in a field so shutdown can abort it from any failure
 					// path.
@@ -180,15 +191,14 @@ namespace EvveLio.DataTransfer
 						for (int i = 1; filePosition < this._contentLength; i++)
 						{
 							MyUploadPartRequest partRequest = new MyUploadPartRequest(bytes)
-														  .WithBucketName(this._bucketName)
-														  .WithKey(this._resourceKey)
-														  .WithUploadId(initResponse.UploadId)
-														  .WithTimeout(timeout)
-														  .WithPartNumber(i)
-														  .WithPartSize(PART_SIZE)
-														  .WithFilePosition(filePosition)														  
-														  .WithFilePath(this._filePath)
-														  .WithGenerateChecksum(false) as MyUploadPartRequest;
+														  { BucketName = this._bucketName,
+														  Key = this._resourceKey,
+														  UploadId = initResponse.UploadId,
+														  Timeout = TimeSpan.FromMilliseconds(timeout),
+														  PartNumber = i,
+														  PartSize = PART_SIZE,
+														  FilePosition = filePosition,
+														  FilePath = this._filePath };
 
 							partRequest.MyUploadPartProgressEvent += new EventHandler<MyUploadPartRequest.MyUploadPartProgressArgs>(this.uploadPartProgressEventCallBack);
 							this._partsToUpload.Enqueue(partRequest);
@@ -225,7 +235,8 @@ namespace EvveLio.DataTransfer
 
 					// The part ETags are passed in the order the responses arrived, which may
 					// differ from part-number order.
-					CompleteMultipartUploadRequest completeRequest = new CompleteMultipartUploadRequest().WithBucketName(this._bucketName).WithKey(this._resourceKey).WithUploadId(initResponse.UploadId).WithPartETags(_uploadResponses);
+					CompleteMultipartUploadRequest completeRequest = new CompleteMultipartUploadRequest() { BucketName = this._bucketName, Key = this._resourceKey, UploadId = initResponse.UploadId };
+					completeRequest.AddPartETags(_uploadResponses);
 					try
 					{
 						this._currentClient.CompleteMultipartUpload(completeRequest);
@@ -237,9 +248,8 @@ namespace EvveLio.DataTransfer
 						lock (this._currentClient) //await all msgs which are locked here from the other threads to shutdown before creating new client
 						{
 							UploadCredentialsResponse uploadCred = Client.getUploadCredentials(this._accessToken, this._tokenSecret, this._userId, true);
-							using (SessionAWSCredentials credential = new SessionAWSCredentials(uploadCred.key_id, uploadCred.secret_key, uploadCred.token))
 							{
-								this._currentClient = new AmazonS3Client(credential);
+								this._currentClient = newClient(uploadCred);
 								amazonClients.Add(this._currentClient);
 								this._currentClient.CompleteMultipartUpload(completeRequest);                   
 							}
@@ -258,7 +268,7 @@ namespace EvveLio.DataTransfer
 			this.asyncResult.SignalWaitHandle();
 		}
 					
-		private void put_PutObjectProgressEvent(object sender, PutObjectProgressArgs e)
+		private void put_PutObjectProgressEvent(object sender, StreamTransferProgressArgs e)
 		{
 			OnUploadProgressChanged(0, e.TransferredBytes, e.TotalBytes);
 		}
@@ -301,6 +311,7 @@ namespace EvveLio.DataTransfer
 				while (_uploadResponses.Count != _totalNumberOfParts)
 				{
 					System.Threading.Monitor.Wait(WAIT_FOR_COMPLETION_LOCK, 100);
+					if (_abortRequested) throw new AbortUploadException();
 					foreach (UploadPartInvoker invoker in _invokers)
 					{
 						checkForLastException(invoker);
@@ -336,7 +347,7 @@ namespace EvveLio.DataTransfer
 			{
 				// Abort is attempted even if stopping the threads failed; its errors are only
 				// logged.
-				AbortMultipartUploadRequest request = new AbortMultipartUploadRequest().WithBucketName(this._bucketName).WithUploadId(this._uploadId).WithKey(this._resourceKey);
+				AbortMultipartUploadRequest request = new AbortMultipartUploadRequest() { BucketName = this._bucketName, UploadId = this._uploadId, Key = this._resourceKey };
 				_currentClient.AbortMultipartUpload(request);
 			}
 			catch (Exception ex)
@@ -393,7 +404,9 @@ namespace EvveLio.DataTransfer
 					}
 					catch (AbortUploadException)
 					{
-						shutdown(this._uploadId);
+						// The waiting thread throws it and shuts every worker down; a worker
+						// calling shutdown here would abort itself before the others.
+						_abortRequested = true;
 					}
 				}
 
@@ -414,15 +427,15 @@ namespace EvveLio.DataTransfer
 			public MyUploadPartRequest(bool useStream)
 			{
 				this.useStream = useStream;
-				base.UploadPartProgressEvent += MyUploadPartRequest_UploadPartProgressEvent;
+				base.StreamTransferProgress += MyUploadPartRequest_UploadPartProgressEvent;
 			}
 
-			void MyUploadPartRequest_UploadPartProgressEvent(object sender, Amazon.S3.Model.UploadPartProgressArgs e)
+			void MyUploadPartRequest_UploadPartProgressEvent(object sender, StreamTransferProgressArgs e)
 			{
 				OnPartProgressChanged(e);
 			}
 
-			protected void OnPartProgressChanged(Amazon.S3.Model.UploadPartProgressArgs e)
+			protected void OnPartProgressChanged(StreamTransferProgressArgs e)
 			{
 				if (MyUploadPartProgressEvent != null)
 				{
@@ -433,7 +446,7 @@ namespace EvveLio.DataTransfer
 				}
 			}
 
-			public class MyUploadPartProgressArgs : Amazon.S3.Model.UploadPartProgressArgs
+			public class MyUploadPartProgressArgs : StreamTransferProgressArgs
 			{
 				public long incrementTransferred { get; set; }
 
@@ -450,7 +463,7 @@ namespace EvveLio.DataTransfer
 		/// </summary>
 		private class UploadPartInvoker
 		{
-			private AmazonS3 _s3Client;
+			private IAmazonS3 _s3Client;
 			private UploadUtility _uploader;
 			private Exception _lastException = null;
 			public bool exception { get; set; }
@@ -497,7 +510,7 @@ namespace EvveLio.DataTransfer
 							// The part is wrapped as a window of PartSize bytes starting at
 							// FilePosition; the path is cleared so the SDK sends the stream
 							// instead of reading the file.
-							request.WithInputStream(new MultiPartStreamWrapper(_uploader._fileAccessor.getFileStream(request.FilePath), request.FilePosition, request.PartSize));
+							request.InputStream = (new MultiPartStreamWrapper(_uploader._fileAccessor.getFileStream(request.FilePath), request.FilePosition, request.PartSize));
 							request.FilePath = "";
 						}
 						catch (Exception exc)
@@ -584,7 +597,7 @@ namespace EvveLio.DataTransfer
 									{
 										lock (_uploader.amazonClients)
 										{
-											_uploader._currentClient = new AmazonS3Client(new SessionAWSCredentials(creds.key_id, creds.secret_key, creds.token));
+											_uploader._currentClient = newClient(creds);
 											_uploader.amazonClients.Add(_uploader._currentClient);
 											_s3Client = _uploader._currentClient;
 											_uploader._lastNewClientTickTime = Environment.TickCount;

@@ -14,6 +14,6 @@ namespace EvveLio.Request
         /// <summary>
         /// Mutable, so callers can change the scheme at runtime.
         /// </summary>
-        public static string Protocol = "https";
+        public static string Protocol = System.Configuration.ConfigurationManager.AppSettings["ApiProtocol"] ?? "https";
     }
 }

@@ -35,9 +35,9 @@ namespace EvveLio.Utilities
                     dataBytes, Encoding.UTF8.GetBytes(saltedSeasoning),
                     System.Security.Cryptography.DataProtectionScope.LocalMachine);
 
-                // The ciphertext bytes go through the ANSI code page to a string, then through
-                // UTF-8 inside Zip. unprotect reverses these steps in the opposite order.
-                return GZipper.Zip(Encoding.Default.GetString(protectedBytes));
+                // The ciphertext bytes go to a string as base64, then through UTF-8 inside Zip.
+                // unprotect reverses these steps in the opposite order.
+                return GZipper.Zip(Convert.ToBase64String(protectedBytes));
             }
 			catch(Exception ex) {
 				throw;
@@ -50,9 +50,8 @@ namespace EvveLio.Utilities
             {
                 string saltedSeasoning = sad + seasoning;
 
-                // This undoes protect's last steps: base64, inflate, then back to bytes through
-                // the same ANSI code page.
-                byte[] protectedBytes = Encoding.Default.GetBytes(GZipper.base64DecodeAndGZUncompress(protectedData));
+                // This undoes protect's last steps: base64, inflate, then back to bytes from base64.
+                byte[] protectedBytes = Convert.FromBase64String(GZipper.base64DecodeAndGZUncompress(protectedData));
 
                 byte[] unprotectedBytes = System.Security.Cryptography.ProtectedData.Unprotect(
                     protectedBytes, Encoding.UTF8.GetBytes(saltedSeasoning),

@@ -1,6 +1,4 @@
 using System.Collections.Generic;
-using CWR.Store;
-using CWR.Services;
 using EvveLio.Utilities;
 using MellaTix.Utilities;
 using System.Resources;

@@ -1,5 +1,3 @@
-using CWR.Store;
-using CWR.Services;
 using EvveLio.Utilities;
 using MellaTix.Utilities;
 using System.Resources;

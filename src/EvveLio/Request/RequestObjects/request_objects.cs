@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
-using EvveLio.Hasher;
 using EvveLio.Utilities;
 
 namespace EvveLio.Request.RequestObjects
