@@ -11,6 +11,7 @@ using VSS;
 using System.Collections.Generic;
 using System.Linq;
 using MellaTix.Utilities;
+using MyUploadPartRequest = EvveLio.DataTransfer.UploadUtility.UploadPartRequest;
 
 
 namespace EvveLio.DataTransfer
@@ -416,15 +417,15 @@ namespace EvveLio.DataTransfer
 
 		/// <summary>
 		/// An upload part request that turns the SDK's cumulative per-part progress into
-		/// per-callback increments.
+		/// per-callback increments. The SDK routes a request by its class name, so the class keeps the name of the SDK's.
 		/// </summary>
-		private class MyUploadPartRequest : UploadPartRequest
+		internal class UploadPartRequest : Amazon.S3.Model.UploadPartRequest
 		{
 			private long lastProgressTransferred = 0;
 			public event EventHandler<MyUploadPartProgressArgs> MyUploadPartProgressEvent;
 			public bool useStream;
 
-			public MyUploadPartRequest(bool useStream)
+			public UploadPartRequest(bool useStream)
 			{
 				this.useStream = useStream;
 				base.StreamTransferProgress += MyUploadPartRequest_UploadPartProgressEvent;
