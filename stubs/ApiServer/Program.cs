@@ -5,6 +5,7 @@
 // trial device.
 // Run: mono ApiServer.exe --port 18080 --s3 http://127.0.0.1:18081 [--bucket NAME]
 using System;
+using System.Text.RegularExpressions;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
@@ -261,15 +262,15 @@ namespace ApiServer
             return new { path = path, operation_result = created ? "success" : "nochange", resource_id = n.id, parent_resource = n.parent, error = Ok(), folder_name = n.name, sync_event_registered = n.dataset == "sync" };
         }
 
-        static void CreateSubFolders(Node parent, string parentPath, JToken folders, string dataset, List<object> results)
+        static void CreateSubFolders(Node parent, string parentPath, JToken folders, string dataset, List<object> results, string sep)
         {
             foreach (JToken f in folders ?? new JArray())
             {
                 bool created;
                 Node n = Child(parent, (string)f["folder_name"], dataset, out created);
-                string path = parentPath + "\\" + n.name;
+                string path = parentPath + sep + n.name;
                 results.Add(CreateItem(n, path, created));
-                CreateSubFolders(n, path, f["folders"], dataset, results);
+                CreateSubFolders(n, path, f["folders"], dataset, results, sep);
             }
         }
 
@@ -345,23 +346,22 @@ namespace ApiServer
             handlers["folder/create"] = (a, b) =>
             {
                 string dataset = (string)b["dataset"] ?? "backup";
+                string sep = (string)b["directory_separator"] ?? "\\";
                 List<object> results = new List<object>();
                 foreach (JToken p in b["paths"] ?? new JArray())
                 {
-                    // The known path is "{source:DEVICE}\<local path>" or a path under the root.
-                    string path = ((string)p["path"] ?? "").Replace('/', '\\').TrimEnd('\\');
-                    string[] parts = path.Split('\\');
+                    // The known path is a local folder path (or "{source:DEVICE}\<local path>"):
+                    // its folders are found, or made, by name under the dataset's root.
+                    string path = ((string)p["path"] ?? "").TrimEnd('\\', '/');
                     Node current = dataset == "sync" ? a.syncRoot : a.deviceRoot;
-                    string currentPath = parts[0].StartsWith("{") ? parts[0] : "";
-                    for (int i = parts[0].StartsWith("{") ? 1 : 0; i < parts.Length; i++)
+                    int start = path.StartsWith("{") ? path.IndexOf('}') + 1 : 0;
+                    foreach (Match part in Regex.Matches(path.Substring(start), @"[^\\/]+"))
                     {
-                        currentPath = (i == 0 ? "" : currentPath + "\\") + parts[i];
-                        if (parts[i] == "") continue;
                         bool created;
-                        current = Child(current, parts[i], dataset, out created);
-                        if (created) results.Add(CreateItem(current, currentPath, true));
+                        current = Child(current, part.Value, dataset, out created);
+                        if (created) results.Add(CreateItem(current, path.Substring(0, start + part.Index + part.Length), true));
                     }
-                    CreateSubFolders(current, path, p["folders"], dataset, results);
+                    CreateSubFolders(current, path, p["folders"], dataset, results, sep);
                 }
                 return new { paths = results };
             };

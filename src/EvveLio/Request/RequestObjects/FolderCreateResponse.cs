@@ -20,7 +20,7 @@ namespace EvveLio.Request.RequestObjects
             get { return this._path; }
             // Forward slashes from the server are turned into backslashes. A null value throws
             // here.
-            set { this._path = value.Replace('/', '\\'); }
+            set { this._path = value.Replace('/', System.IO.Path.DirectorySeparatorChar); }
         }
         public OperationResult operation_result { get; set; }
         public string resource_id { get; set; }
