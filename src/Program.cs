@@ -20,6 +20,7 @@ namespace RalraRex
                 {
                     StandardQueries.getControllerFromType(database).Dispose();
                 }
+                RalraRex.InterApp.Remoting.ClientServer.SingleInstanceServers.startAllServers();
                 Thread.Sleep(Timeout.Infinite);
                 return 0;
             }

@@ -15,7 +15,7 @@ namespace RalraRex.InterApp.Remoting
 {
     #region Public Class IPCClient
     [ComVisible(false)]
-    public class IPCClient
+    public partial class IPCClient
     {
         #region Private Members
         private static Boolean lifeTimeIsSet;
@@ -101,14 +101,16 @@ namespace RalraRex.InterApp.Remoting
             properties["strictBinding"] = false;
             properties["authorizedGroup"] = CyteRix.Win32.SIDConvert.getGlobalizedEveryoneGroup();
             properties["tokenImpersonationLevel"] = TokenImpersonationLevel.Delegation;
-            BinaryClientFormatterSinkProvider clientFormatter = new BinaryClientFormatterSinkProvider(properties, null);
+            // The formatter takes only its own keys (Mono rejects the channel's, e.g. portName).
+            BinaryClientFormatterSinkProvider clientFormatter = new BinaryClientFormatterSinkProvider(new Hashtable(), null);
             BinaryServerFormatterSinkProvider serverFormatter = new BinaryServerFormatterSinkProvider();
             serverFormatter.TypeFilterLevel = TypeFilterLevel.Full;
 
             try
             {
                 channel = new IpcChannel(properties, clientFormatter, serverFormatter);
-                channel.IsSecured = true;
+                // Set through reflection: Mono's IpcChannel has no IsSecured, which fails the whole method at JIT time.
+                channel.GetType().GetProperty("IsSecured")?.SetValue(channel, true);
                 ChannelServices.RegisterChannel(channel, false);
             }
             catch (Exception) { }

@@ -16,4 +16,7 @@ using System.ServiceModel;
 
 namespace RalraRex.InterApp.Remoting
 {
+    public partial class IPCClient
+    {
+    }
 }

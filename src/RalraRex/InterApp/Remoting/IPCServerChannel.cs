@@ -96,12 +96,14 @@ namespace RalraRex.InterApp.Remoting
             properties["stricBinding"] = false;
 
             BinaryClientFormatterSinkProvider clientFormatter = new BinaryClientFormatterSinkProvider();
-            BinaryServerFormatterSinkProvider serverFormatter = new BinaryServerFormatterSinkProvider(properties, null);
+            // The formatter takes only its own keys (Mono rejects the channel's, e.g. portName).
+            BinaryServerFormatterSinkProvider serverFormatter = new BinaryServerFormatterSinkProvider(new Hashtable(), null);
             serverFormatter.TypeFilterLevel = TypeFilterLevel.Full; // same as above, bth must be set to allow marshal by ref objects
             try
             {
                 channel = new IpcChannel(properties, clientFormatter, serverFormatter);
-                channel.IsSecured = true;
+                // Set through reflection: Mono's IpcChannel has no IsSecured, which fails the whole method at JIT time.
+                channel.GetType().GetProperty("IsSecured")?.SetValue(channel, true);
                 ChannelServices.RegisterChannel(channel, false);
             }
             catch (Exception ex)
@@ -149,7 +151,8 @@ namespace RalraRex.InterApp.Remoting
         {
             try
             {
-                RemotingServices.Disconnect(remoteObject);
+                // remoteObject is a proxy, which RemotingServices.Disconnect refuses: stop the channel.
+                ChannelServices.UnregisterChannel(channel);
             }
             catch (Exception)
             {

@@ -1,16 +1,25 @@
+using System;
+using System.Runtime.InteropServices;
 using System.Xml.Serialization;
 
 using System.ServiceModel;
 using System.Runtime.Remoting;
 
-using RalraRex.PayloadPackage;
 using RalraRex.Utilities;
-using Amazon.AWSStacks.S3RemotedObjectNamespace;
 using Amazon.S3.Model;
-using Delta;
-using RalraRex.Scripting;
-using RalraRex.Scheduling;
 
 namespace RalraRex.InterApp.Remoting
 {
+    /// <summary>
+    /// Base of the published objects: passed by reference with an unending lease, so every client
+    /// shares the service's one instance.
+    /// </summary>
+    [ComVisible(false)]
+    public class RemotedObject : MarshalByRefObject
+    {
+        public override object InitializeLifetimeService()
+        {
+            return null;
+        }
+    }
 }

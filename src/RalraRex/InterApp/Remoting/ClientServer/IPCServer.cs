@@ -51,7 +51,7 @@ namespace RalraRex.InterApp.Remoting.ClientServer
                 {
                     try
                     {
-                        return (RemotedObjects.RemoteCommands)_commands.remoteObject.remotedObject;
+                        return (RemotedObjects.RemoteCommands)_commands.remoteObject.remotedObject ?? throw new NullReferenceException("server-side command object is null");
                     }
                     catch (Exception e)
                     {
