@@ -36,7 +36,9 @@ namespace RalraRex.InterApp.Remoting
         public bool Ping()
         {
             ILease lease = (ILease)this.GetLifetimeService();
-            if (lease == null || lease.CurrentState == LeaseState.Active)
+            // Not ready until the server has set the published object: a client that connects
+            // earlier would add its handlers to nothing and never be told to add them again.
+            if (remotedObject != null && (lease == null || lease.CurrentState == LeaseState.Active))
             {
                 return true;
             }
