@@ -63,7 +63,7 @@ namespace RalraRex.InterApp
                 {
                     if (ChannelServices.GetChannel(PING_CHANNEL) == null)
                     {
-                        ChannelServices.RegisterChannel(new IpcClientChannel(PING_CHANNEL, null), false);
+                        ChannelServices.RegisterChannel(new IpcClientChannel(PING_CHANNEL, new BinaryClientFormatterSinkProvider()), false);
                     }
                 }
                 return ((RemoteObject)Activator.GetObject(typeof(RemoteObject), "ipc://RalraRexServerChannel/RemoteCommands")).Ping();
