@@ -20,7 +20,7 @@ wait_for() { # url name
 case "$1" in
 start)
     mkdir -p "$dir"
-    [ -f "$exe" ] || dotnet build -c Release "$here/ApiServer/ApiServer.csproj" > "$dir/build.log"
+    dotnet build -c Release "$here/ApiServer/ApiServer.csproj" > "$dir/build.log"
     moto_server -H 127.0.0.1 -p "$s3_port" > "$dir/s3.log" 2>&1 &
     echo $! > "$dir/s3.pid"
     wait_for "http://127.0.0.1:$s3_port/" "S3 stand-in"

@@ -99,11 +99,13 @@ namespace CyteRix.RemoteData.Backup
         public static void refreshPreferences()
         {
             // A failed parse leaves 0, which the range check below turns into 5.
-            int.TryParse(Settings.GetSetting(Settings.SettingKey.PerformanceSelector).value, out performanceSelection);
-            if(performanceSelection > 10 || performanceSelection < 1)
+            int selection;
+            int.TryParse(Settings.GetSetting(Settings.SettingKey.PerformanceSelector).value, out selection);
+            if(selection > 10 || selection < 1)
             {
-                performanceSelection = 5;
+                selection = 5;
             }
+            performanceSelection = selection;
         }
 
         /// <summary>
