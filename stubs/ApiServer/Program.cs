@@ -136,8 +136,7 @@ namespace ApiServer
         /// <summary>Any token is an account: the first call with a new token makes one.</summary>
         static Account AccountFor(JObject body)
         {
-            string token = (string)body.SelectToken("auth.token");
-            if (String.IsNullOrEmpty(token)) throw new ApiException(401, "no auth token");
+            string token = (string)body.SelectToken("auth.token") ?? "";
             Account a;
             if (!accounts.TryGetValue(token, out a)) a = NewAccount(token, null);
             return a;
