@@ -1,5 +1,6 @@
 using System;
 using System.Threading;
+using System.Windows.Forms;
 using RalraRex.DatabaseV2;
 
 namespace RalraRex
@@ -24,7 +25,19 @@ namespace RalraRex
                 Thread.Sleep(Timeout.Infinite);
                 return 0;
             }
-            Console.Error.WriteLine("This start is not in the build yet; see README.md.");
+
+            Settings.settingsConsumer = Settings.SettingsConsumer.APP;
+            Application.EnableVisualStyles();
+
+            if (args.Length > 0)
+            {
+                // Instant Backup of the given paths.
+                Console.Error.WriteLine("Instant Backup is not in the build yet; see README.md.");
+                return 1;
+            }
+
+            // The main window.
+            Console.Error.WriteLine("The main window is not in the build yet; see README.md.");
             return 1;
         }
     }
