@@ -37,8 +37,8 @@ namespace RalraRex
             }
 
             // The main window.
-            Console.Error.WriteLine("The main window is not in the build yet; see README.md.");
-            return 1;
+            Application.Run(new MainWindow());
+            return 0;
         }
     }
 }
