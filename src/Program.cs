@@ -32,8 +32,9 @@ namespace RalraRex
             if (args.Length > 0)
             {
                 // Instant Backup of the given paths.
-                Console.Error.WriteLine("Instant Backup is not in the build yet; see README.md.");
-                return 1;
+                Settings.ImportThread(Settings.ImportFlags.DEVICE_LICENCE | Settings.ImportFlags.DEVICE_USAGE);
+                new RalraRex.DragDropV2.DragDropContextForm().ShowDialog(args);
+                return 0;
             }
 
             // The main window.

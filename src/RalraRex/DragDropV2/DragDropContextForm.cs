@@ -4,7 +4,6 @@ using System.Drawing;
 using System.Windows.Forms;
 using RalraRex.Controls.SkinV2;
 using RalraRex.Panels;
-using CyteRix.CloudUtilitiesV2;
 using CyteRix.DragDropV2;
 using System.Runtime.InteropServices;
 

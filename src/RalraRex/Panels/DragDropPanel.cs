@@ -11,12 +11,6 @@ using RalraRex.Controls;
 using RalraRex.Controls.SkinV2;
 using RalraRex.Utilities;
 
-using CyteRix.Flicker;
-using CyteRix.Forms;
-using CyteRix.Flicker.Anim;
-using CyteRix.Flicker.Filters;
-using CyteRix.Logs;
-using CyteRix.RemoteData.Domains;
 using CyteRix.RemoteData.Backup;
 using CyteRix.InterApp.Remoting;
 
@@ -95,11 +89,15 @@ namespace RalraRex.Panels
 
         void stopButton_MouseClick(object sender, MouseEventArgs e)
         {
-            _backupController.stopBackup();
+            _backupController?.stopBackup();
         }
 
         void pauseResumeButton_MouseClick(object sender, MouseEventArgs e)
         {
+            if (_backupController == null)
+            {
+                return;
+            }
             if (_backupController.isPaused)
             {
                 _backupController.resumeBackup();
@@ -143,7 +141,7 @@ namespace RalraRex.Panels
                 _backupController.BackupRunning += _backupController_BackupRunning;
             }
 
-            if (_backupController.runBackup(true) == LocalBackupResult.NO_CYCLIC_CHILDREN)
+            if (_backupController.runBackup(true) == RunBackupReturnCode.LICENCE_ERROR)
             {
                 dropHolder.Clear();
             }
@@ -211,6 +209,10 @@ namespace RalraRex.Panels
 
         public void DragDropPanel_DragEnter(object sender, DragEventArgs e)
         {
+            if (e.Data.GetDataPresent(DataFormats.FileDrop))
+            {
+                e.Effect = DragDropEffects.Copy;
+            }
             initialTablePanel.ForeColor = defaultInitTextHighlightColor;
         }
 
