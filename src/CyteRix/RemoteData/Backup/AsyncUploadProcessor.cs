@@ -5,7 +5,7 @@ using EvveLio.Request.RequestObjects;
 using CyteRix.PersistentDictionary;
 using CyteRix.RemoteData.FileManagement;
 using Logger = RalraRex.Utilities.Logger;
-using CyteRix.RemoteData.VSS;
+using VSS;
 using CyteRix.InterApp.Remoting.RemotedObjects;
 using RalraRex.DatabaseV2;
 using RalraRex.RemoteData.Backup;
@@ -1827,7 +1827,7 @@ namespace CyteRix.RemoteData.Backup
             versionQueue.flushAllQueues();
             dataCheckQueue.flushAllQueues();
             folderCreateQueue.flushAllQueues();
-            dataCheckQueue.flushAllQueues();
+            uploadFinaliserQueue.flushAllQueues();
             filteredQueue.flushAllQueues();
             progressClient.Dispose();
         }

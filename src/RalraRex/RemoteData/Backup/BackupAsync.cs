@@ -9,6 +9,7 @@ using RalraRex.Models;
 using System.Security.Cryptography;
 using System.Runtime.InteropServices;
 using CyteRix.InterApp.Remoting.RemotedObjects;
+using CyteRix.InterApp.Remoting;
 using System.Threading;
 using System.Collections.Concurrent;
 using System.Management;
@@ -330,7 +331,7 @@ namespace RalraRex.RemoteData.Backup
                 analyseQueueAsync();
 
                 int attempt = 0;
-
+                this.currentBackupId = null;
 
                 // Up to three attempts to get a backup id. If all fail the backup continues with
                 // an empty id.
