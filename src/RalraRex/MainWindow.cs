@@ -30,6 +30,7 @@ namespace RalraRex
         private FileSystemTreeView tree = new FileSystemTreeView();
         private FileListView fileList = new FileListView();
         private ProgressPanel progressPanel = new ProgressPanel();
+        private DragDropPanel dropPanel = new DragDropPanel();
         private RestoreFileListView restoreList = new RestoreFileListView();
         private DayOfWeekSelector weekDays = new DayOfWeekSelector();
         private DayOfMonthSelector monthDays = new DayOfMonthSelector();
@@ -62,6 +63,14 @@ namespace RalraRex
                 button("Resume", delegate { SafeClientCommands.runSafeCommandAsync(SafeClientCommands.COMMAND.RESUME_BACKUP); }),
                 button("Stop", delegate { SafeClientCommands.runSafeCommandAsync(SafeClientCommands.COMMAND.STOP_BACKUP); }));
             addTab("Backup", split, progressPanel, backupButtons);
+
+            dropPanel.fromContextMenu = false;
+            dropPanel.AllowDrop = true;
+            dropPanel.DragDrop += dropPanel.DragDropPanel_DragDrop;
+            dropPanel.DragEnter += dropPanel.DragDropPanel_DragEnter;
+            dropPanel.DragLeave += dropPanel.DragDropPanel_DragLeave;
+            dropPanel.Dock = DockStyle.Fill;
+            addTab("Instant Backup", dropPanel);
 
             restoreList.statePersistance = new FileBrowserStatePersistence();
             restoreList.Dock = DockStyle.Fill;
@@ -120,6 +129,8 @@ namespace RalraRex
         protected override void OnLoad(EventArgs e)
         {
             base.OnLoad(e);
+            // The licence and usage the Instant Backup tab's backup run checks.
+            Settings.Import(Settings.ImportFlags.DEVICE_LICENCE | Settings.ImportFlags.DEVICE_USAGE);
             tree.populateAsync();
             split.SplitterDistance = 320;
             setStatus("");
@@ -141,6 +152,7 @@ namespace RalraRex
             SingleInstanceClients.commands.Connected -= onCommandsConnected;
             SingleInstanceClients.backupProgress.Connected -= onProgressConnected;
             SingleInstanceClients.stopAllClients();
+            dropPanel.cancelAsync();
             base.OnFormClosed(e);
         }
 

@@ -13,6 +13,7 @@ using RalraRex.Controls;
 using RalraRex.DatabaseV2;
 using RalraRex.InterApp;
 using RalraRex.Models;
+using RalraRex.Panels;
 using CheckState = RalraRex.Models.CheckState;
 using RalraRex.Scheduling;
 using Xunit;
@@ -75,7 +76,39 @@ namespace RalraRex.Tests
 
         static void click(Control c)
         {
-            typeof(Control).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(c, new object[] { EventArgs.Empty });
+            raise(c, "OnClick", EventArgs.Empty);
+        }
+
+        static void raise(Control c, string on, EventArgs e)
+        {
+            typeof(Control).GetMethod(on, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(c, new object[] { e });
+        }
+
+        /// <summary>
+        /// A new account on a new device, with its trial imported: earlier runs' journal rows
+        /// would count to its trial.
+        /// </summary>
+        static void newDevice()
+        {
+            using (var dc = StandardQueries.getControllerFromType(DB.file_cache))
+            {
+                var cmd = dc.GetEmptyCommand();
+                cmd.CommandText = "DELETE FROM file_journal";
+                cmd.ExecuteNonQuery();
+            }
+            Settings.ImportThread(Settings.ImportFlags.DEVICE_LICENCE | Settings.ImportFlags.DEVICE_USAGE);
+        }
+
+        /// <summary>
+        /// The names of the files backed up in this device's copy of the folder.
+        /// </summary>
+        static string[] backedUp(string folder)
+        {
+            using (var client = new ALTANIXClient())
+            {
+                var f = client.getFoldersRecursive(client.rootResourceId, false).SingleOrDefault(x => x.folder_name == Path.GetFileName(folder));
+                return f == null ? new string[0] : client.getFileList(f.resource_id).Select(x => x.filename).OrderBy(x => x).ToArray();
+            }
         }
 
         static void waitFor(Func<bool> done, int seconds = 30)
@@ -151,6 +184,27 @@ namespace RalraRex.Tests
         }
 
         [Fact]
+        public void FilesDroppedOnInstantBackupAreBackedUp()
+        {
+            newDevice();
+            write("drop/a.txt", "aaa");
+            write("drop/b.bin", "bbbb");
+            string single = write("one.txt", "1");
+            var panel = one<DragDropPanel>(open());
+            bool complete = false;
+            panel.DragDropOperationComplete += (s, e) => complete = true;
+            var data = new DataObject(DataFormats.FileDrop, new[] { Path.Combine(dir, "drop"), single });
+            var enter = new DragEventArgs(data, 0, 10, 10, DragDropEffects.Copy | DragDropEffects.Move, DragDropEffects.None);
+            raise(panel, "OnDragEnter", enter);
+            Assert.Equal(DragDropEffects.Copy, enter.Effect);
+            raise(panel, "OnDragDrop", new DragEventArgs(data, 0, 10, 10, DragDropEffects.Copy, DragDropEffects.Copy));
+
+            waitFor(() => complete, 60);
+            Assert.Equal(new[] { "a.txt", "b.bin" }, backedUp(Path.Combine(dir, "drop")));
+            Assert.Equal(new[] { "one.txt" }, backedUp(dir));
+        }
+
+        [Fact]
         public void RestoreListShowsBackedUpFilesAndRestoresATickedOne()
         {
             string path = write("report.txt", "the report's text");
@@ -161,7 +215,7 @@ namespace RalraRex.Tests
                 client.uploadFile(path, client.rootResourceId, sigHash, FileManager.getMD5FromFile(path, accessor), new FileInfo(path).Length);
             }
             var w = open();
-            one<TabControl>(w).SelectedIndex = 1;
+            one<TabControl>(w).SelectedTab = one<TabControl>(w).TabPages.Cast<TabPage>().Single(t => t.Text == "Restore");
             var list = one<RestoreFileListView>(w);
             waitFor(() => list.Items.Count == 1);
             Assert.Equal("report.txt", list.Items[0].Text);
