@@ -212,6 +212,14 @@ namespace ApiServer
                 .Sum(n => count ? 1 : n.Latest.size);
         }
 
+        /// <summary>A data key is known once completed, or once its object is in S3 (a delta is never completed).</summary>
+        static bool HasData(string key)
+        {
+            if (dataKeys.ContainsKey(key)) return true;
+            try { dataKeys[key] = s3.GetObjectMetadata(bucket, key).ContentLength; return true; }
+            catch (AmazonS3Exception) { return false; }
+        }
+
         static string Link(string key)
         {
             return s3.GetPreSignedURL(new GetPreSignedUrlRequest()
@@ -409,7 +417,7 @@ namespace ApiServer
                         v.baseChecksum = (string)f["existing_checksum"];
                         if (!n.versions.Any(x => x.checksum == v.baseChecksum)) return new { ikey = ikey, resource_id = n.id, operation_result = "fail", error = Err(409, "unknown base version") };
                     }
-                    if (!dataKeys.ContainsKey(v.deltaKey ?? v.DataKey)) return new { ikey = ikey, resource_id = n.id, operation_result = "fail", error = Err(404, "no data for " + (v.deltaKey ?? v.DataKey)) };
+                    if (!HasData(v.deltaKey ?? v.DataKey)) return new { ikey = ikey, resource_id = n.id, operation_result = "fail", error = Err(404, "no data for " + (v.deltaKey ?? v.DataKey)) };
                     if (Used(a, null, false) - n.Latest.size + v.size > TRIAL_SPACE) return new { ikey = ikey, resource_id = n.id, operation_result = "fail", error = Err(413, "out of space") };
                     n.versions.Add(v);
                     n.state = "active";

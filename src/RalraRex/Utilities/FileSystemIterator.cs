@@ -59,7 +59,8 @@ namespace RalraRex.Utilities
                             continue; // parent
                         }
 
-                        string fullPathName = directory + (directory.EndsWith(@"\") ? "" : @"\") + wfd.Name;
+                        // The system's own separator: a backslash after the Unix root ("/\tmp") names no folder.
+                        string fullPathName = Path.Combine(directory, wfd.Name);
 
                         bool isDirectory = false;
                         bool continueProcessing = true;
