@@ -4,6 +4,7 @@ using System.IO;
 using System.Threading;
 using RalraRex.DatabaseV2;
 using RalraRex.Models;
+using RalraRex.Queues;
 using RalraRex.Utilities;
 using Xunit;
 
@@ -67,6 +68,21 @@ namespace RalraRex.Tests
             {
                 Directory.Delete(root, true);
             }
+        }
+
+        [Fact]
+        public void QueueSpillsToDiskAndGivesBackEveryItemOnce()
+        {
+            var q = new DualBufferedQueue<string>("testQueue", 100);
+            var seen = new HashSet<string>();
+            for (int i = 0; i < 250; i++) q.Add("item" + i);
+            foreach (string s in q.Pop(50)) Assert.True(seen.Add(s));
+            for (int i = 250; i < 500; i++) q.Add("item" + i);
+            string item;
+            while ((item = q.Pop()) != null) Assert.True(seen.Add(item));
+            Assert.Equal(500, seen.Count);
+            Assert.Equal(0, q.Count);
+            q.flushAllQueues();
         }
     }
 }
