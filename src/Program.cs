@@ -21,7 +21,7 @@ namespace RalraRex
                 {
                     StandardQueries.getControllerFromType(database).Dispose();
                 }
-                RalraRex.InterApp.Remoting.ClientServer.SingleInstanceServers.startAllServers();
+                new RalraRex.InterApp.BackupService();
                 Thread.Sleep(Timeout.Infinite);
                 return 0;
             }
