@@ -40,7 +40,8 @@ namespace RalraRex.InterApp.Remoting.ClientServer
         {
             get
             {
-                if (_commands == null)
+                // Only the service publishes the objects; in the GUI a signal finds no server.
+                if (_commands == null && Settings.settingsConsumer == Settings.SettingsConsumer.SERVICE)
                 {
                     startAllServers();
                 }
