@@ -12,6 +12,7 @@ using RalraRex.Components;
 using RalraRex.Controls;
 using RalraRex.DatabaseV2;
 using RalraRex.InterApp;
+using RalraRex.InterApp.Remoting.ClientServer;
 using RalraRex.Models;
 using RalraRex.Panels;
 using CheckState = RalraRex.Models.CheckState;
@@ -21,16 +22,24 @@ using Xunit;
 namespace RalraRex.Tests
 {
     /// <summary>
-    /// Ends the backup service that the windows started (ServiceStarter) once the tests are done.
+    /// Ends the backup service that the windows started (ServiceStarter) once the tests are done,
+    /// with this process's IPC clients polling again (a closed window stops them), so that they see
+    /// it go and report the next service's connection as a fresh start would.
     /// </summary>
     public class ServiceCleanup : IDisposable
     {
         public void Dispose()
         {
+            if (SingleInstanceClients.backupProgress != null)
+            {
+                SingleInstanceClients.commands.abort = SingleInstanceClients.backupProgress.abort = false;
+                SingleInstanceClients.connectClients();
+            }
             var service = (Process)typeof(ServiceStarter).GetField("_service", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
             if (service != null && !service.HasExited)
             {
                 service.Kill();
+                Thread.Sleep(1000);
             }
         }
     }
@@ -111,13 +120,13 @@ namespace RalraRex.Tests
             }
         }
 
-        static void waitFor(Func<bool> done, int seconds = 30)
+        static void waitFor(Func<bool> done, int seconds = 30, int pause = 20)
         {
             var end = DateTime.Now.AddSeconds(seconds);
             while (!done() && DateTime.Now < end)
             {
                 Application.DoEvents();
-                Thread.Sleep(20);
+                Thread.Sleep(pause);
             }
             Assert.True(done());
         }
@@ -181,6 +190,24 @@ namespace RalraRex.Tests
             Assert.All(list.Items.Cast<ListViewItem>(), i => Assert.True(i.Checked));
             list.Items[0].Checked = false;
             Assert.False(StatePersistence.getStatePersistence().getFileCheckState(((FileListViewItem)list.Items[0]).fileInfo.FullName));
+        }
+
+        [Fact]
+        public void BackupNowMakesTheServiceBackUpTheTickedFolder()
+        {
+            newDevice();
+            StatePersistence.setStatePersistence(new FileBrowserStatePersistence());
+            write("pick/p1.txt", "p1");
+            write("pick/deep/p2.txt", "p2");
+            write("other/o.txt", "o");
+            var w = open();
+            nodeOf(one<FileSystemTreeView>(w), Path.Combine(dir, "pick")).Checked = true;
+            waitFor(() => { try { return SingleInstanceClients.commands.remoteObject.Ping(); } catch (Exception) { return false; } }, 60);
+
+            click(all(w).OfType<RalraRex.Controls.SkinV2.Button>().Single(b => b.text == "Backup Now"));
+            waitFor(() => backedUp(Path.Combine(dir, "pick", "deep")).Length == 1, 60, 500);
+            Assert.Equal(new[] { "p1.txt" }, backedUp(Path.Combine(dir, "pick")));
+            Assert.Empty(backedUp(Path.Combine(dir, "other")));
         }
 
         [Fact]
