@@ -58,7 +58,7 @@ namespace RalraRex
             split.Panel2.Controls.Add(fileList);
             progressPanel.Dock = DockStyle.Bottom;
             FlowLayoutPanel backupButtons = buttonRow(
-                button("Backup Now", delegate { ThreadPool.QueueUserWorkItem(delegate { StatePersistence.setStatePersistence(selection); SafeClientCommands.runSafeCommand(SafeClientCommands.COMMAND.START_BACKUP); }); }),
+                button("Backup Now", delegate { StatePersistence.setStatePersistence(selection); SafeClientCommands.runSafeCommandAsync(SafeClientCommands.COMMAND.START_BACKUP); }),
                 button("Pause", delegate { SafeClientCommands.runSafeCommandAsync(SafeClientCommands.COMMAND.PAUSE_BACKUP); }),
                 button("Resume", delegate { SafeClientCommands.runSafeCommandAsync(SafeClientCommands.COMMAND.RESUME_BACKUP); }),
                 button("Stop", delegate { SafeClientCommands.runSafeCommandAsync(SafeClientCommands.COMMAND.STOP_BACKUP); }));
@@ -135,6 +135,7 @@ namespace RalraRex
             split.SplitterDistance = 320;
             setStatus("");
             SingleInstanceClients.initAllClients();
+            // Clients stopped by an earlier window of this process poll again.
             SingleInstanceClients.commands.abort = SingleInstanceClients.backupProgress.abort = false;
             SingleInstanceClients.commands.Connected += onCommandsConnected;
             SingleInstanceClients.backupProgress.Connected += onProgressConnected;
