@@ -66,9 +66,9 @@ namespace RalraRex.Tests
             {
                 timer.Tick += (s, e) =>
                 {
-                    bool end = true;
-                    try { end = tick(form) || DateTime.Now - started > TimeSpan.FromMinutes(2); } catch (Exception) { }
-                    if (end) { timer.Stop(); form.Close(); }
+                    bool end;
+                    try { end = tick(form); } catch (Exception) { end = false; }
+                    if (end || DateTime.Now - started > TimeSpan.FromMinutes(2)) { timer.Stop(); form.Close(); }
                 };
                 timer.Start();
                 form.ShowDialog(paths);
