@@ -80,8 +80,9 @@ namespace RalraRex.Tests
             SingleInstanceClients.initAllClients();
             SingleInstanceClients.commands.Connected += onConnected;
             SingleInstanceClients.connectClients();
-            Assert.True(waitFor(() => SingleInstanceClients.commands.remoteObject != null && SingleInstanceClients.backupProgress.remoteObject != null, 20));
-            Thread.Sleep(500);
+            // Clients connected by an earlier test do not raise Connected again: the handlers are
+            // added here too, once the service answers.
+            Assert.True(waitFor(() => { try { onConnected(null, null); return SingleInstanceClients.backupProgress.remoteObject != null; } catch (Exception) { return false; } }, 20));
 
             Assert.True(SafeClientCommands.runSafeCommand(SafeClientCommands.COMMAND.START_BACKUP));
             Assert.True(waitFor(() => SafeClientCommands.getBackupState() == RemoteCommands.BackupState.RUNNING, 20));
