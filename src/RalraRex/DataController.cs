@@ -34,7 +34,7 @@ namespace RalraRex
         {
             lock (schemaApplied)
             {
-                if (!schemaApplied.Add(databaseLocation)) return;
+                if (schemaApplied.Contains(databaseLocation)) return;
                 System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(databaseLocation));
                 OpenDB();
                 using (var command = GetEmptyCommand())
@@ -43,6 +43,7 @@ namespace RalraRex
                     if (command.CommandText.Length > 0) command.ExecuteNonQuery();
                 }
                 CloseDB();
+                schemaApplied.Add(databaseLocation);
             }
         }
 

@@ -208,15 +208,19 @@ namespace RalraRex
                 {
                     Logger.logException(ex, Logger.LogFile.APPLICATION);
                 }
-                BeginInvoke(new MethodInvoker(delegate
+                try
                 {
-                    restoreList.clearList();
-                    foreach (RestoreFileListViewItem item in items)
+                    BeginInvoke(new MethodInvoker(delegate
                     {
-                        restoreList.Add(item);
-                    }
-                    restoreList.refreshList();
-                }));
+                        restoreList.clearList();
+                        foreach (RestoreFileListViewItem item in items)
+                        {
+                            restoreList.Add(item);
+                        }
+                        restoreList.refreshList();
+                    }));
+                }
+                catch (Exception) { }
             });
         }
 
@@ -266,13 +270,7 @@ namespace RalraRex
         public void onProgressConnected(object sender, EventArgs e)
         {
             RemoteBackupProgress p = (RemoteBackupProgress)SingleInstanceClients.backupProgress.remoteObject.remotedObject;
-            p.PropertyChanged.addHandler(onProgressChanged);
             progressPanel.setProgressObject(p);
-        }
-
-        public void onProgressChanged(object sender, RalraRex.InterApp.Remoting.PropertyChangedEventArgs e)
-        {
-            ThreadPool.QueueUserWorkItem(delegate { progressPanel.updateDisplay(); });
         }
 
         public void onBackupStateChanged(object sender, EventArgs e) { setStatus(notice); }

@@ -49,7 +49,7 @@ namespace ApiServer
 
     class Account
     {
-        public string token, deviceId, deviceName, deviceType = "desktop", appVersion;
+        public string token, deviceId, deviceName, deviceType = "desktop", appVersion, lastIp;
         public long userId;
         public DateTime firstSeen = DateTime.Now;
         public Node deviceRoot, syncRoot;
@@ -109,6 +109,7 @@ namespace ApiServer
                 string text;
                 using (StreamReader r = new StreamReader(ctx.Request.InputStream, Encoding.UTF8)) text = r.ReadToEnd();
                 JObject body = String.IsNullOrWhiteSpace(text) ? new JObject() : JObject.Parse(text);
+                body["remote_address"] = ctx.Request.RemoteEndPoint.Address.ToString();
                 Func<Account, JObject, object> handler;
                 lock (Lock)
                 {
@@ -206,6 +207,8 @@ namespace ApiServer
 
         static IEnumerable<Node> Children(Node parent) { return nodes.Values.Where(n => n.parent == parent.id); }
 
+        static IEnumerable<Node> Subtree(Node parent) { return Children(parent).ToList().SelectMany(c => new[] { c }.Concat(Subtree(c))); }
+
         static long Used(Account a, string dataset, bool count)
         {
             return nodes.Values.Where(n => n.owner == a && !n.folder && n.state == "active" && (dataset == null || n.dataset == dataset))
@@ -285,7 +288,12 @@ namespace ApiServer
         {
             handlers["auth/token"] = (a, b) => new { token = NewAccount(Guid.NewGuid().ToString("N"), (string)b["device_id"]).token };
             handlers["grid/ping"] = (a, b) => new { timestamp = (long)Microtime() };
-            handlers["device/poll"] = (a, b) => { a.appVersion = (string)b["app_version"]; return new { connecting_ip = "127.0.0.1", last_ip = "127.0.0.1" }; };
+            handlers["device/poll"] = (a, b) =>
+            {
+                string ip = (string)b["remote_address"], last = a.lastIp ?? ip;
+                a.appVersion = (string)b["app_version"]; a.lastIp = ip;
+                return new { connecting_ip = ip, last_ip = last };
+            };
             handlers["device/roots"] = (a, b) => new { device_root = a.deviceRoot.id, sync_root = a.syncRoot.id };
             handlers["device/update"] = (a, b) =>
             {
@@ -313,7 +321,7 @@ namespace ApiServer
             handlers["drive/create"] = (a, b) =>
             {
                 JObject d = a.drives.FirstOrDefault(x => (string)x["unique_id"] == (string)b["unique_id"]);
-                if (d == null) { d = (JObject)b.DeepClone(); d.Remove("auth"); d["drive_id"] = nextDriveId++; a.drives.Add(d); }
+                if (d == null) { d = (JObject)b.DeepClone(); d.Remove("auth"); d.Remove("remote_address"); d["drive_id"] = nextDriveId++; a.drives.Add(d); }
                 return new { drive_id = (long)d["drive_id"] };
             };
             handlers["device/riskfiles"] = (a, b) => { a.riskFiles.Add((string)b["files"]); return new { files_recorded = a.riskFiles.Count }; };
@@ -464,6 +472,7 @@ namespace ApiServer
                 Node n = TryFind(a, (string)item["resource_id"], folder);
                 if (n == null || n.parent == null) return new { resource_id = (string)item["resource_id"], operation_result = "fail", error = Err(404, "unknown resource"), servertime = (long)Microtime() };
                 n.state = "deleted";
+                foreach (Node inside in Subtree(n)) inside.state = "deleted";
                 registered |= AddEvent(n, "remove");
                 return new { resource_id = n.id, operation_result = "success", error = Ok(), servertime = (long)Microtime() };
             }).ToList();

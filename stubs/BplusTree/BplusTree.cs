@@ -1,6 +1,6 @@
 // A stand-in for BplusDotNet's BplusTree (an outside library that no package registry serves):
 // a string-to-string dictionary kept in one file, with only the members the program calls.
-// Every write is appended to the file at once; opening without reset reads the file back.
+// Every write is appended to the file at once (the program always opens it anew, with reset).
 // All members lock, since several threads of a backup run share one tree.
 using System;
 using System.Collections.Generic;
@@ -14,24 +14,9 @@ namespace BplusDotNet
         private readonly Dictionary<string, string> entries = new Dictionary<string, string>();
         private readonly BinaryWriter file;
 
-        /// <param name="reset">start empty instead of reading what the file holds</param>
+        /// <param name="reset">start the file anew instead of appending to it</param>
         public BplusTree(string fileName, bool reset)
         {
-            if (!reset && File.Exists(fileName))
-            {
-                using (var reader = new BinaryReader(File.OpenRead(fileName)))
-                {
-                    try
-                    {
-                        while (reader.BaseStream.Position < reader.BaseStream.Length)
-                        {
-                            string key = reader.ReadString();
-                            entries[key] = reader.ReadString();
-                        }
-                    }
-                    catch (EndOfStreamException) { } // a record cut short by a crash
-                }
-            }
             file = new BinaryWriter(new FileStream(fileName, reset ? FileMode.Create : FileMode.Append, FileAccess.Write, FileShare.ReadWrite));
         }
 

@@ -61,10 +61,7 @@ namespace EvveLio.DataTransfer
 
         public static string getMD5FromByteArray(byte[] data)
         {
-            using (MD5 md5 = MD5.Create())
-            {
-                return toHex(md5.ComputeHash(data));
-            }
+            return EvveLio.Utilities.Hash.MD5(data);
         }
 
         /// <summary>

@@ -90,6 +90,7 @@ namespace EvveLio.DataTransfer
 			AmazonS3Config config = new AmazonS3Config() { ForcePathStyle = true, AuthenticationRegion = "us-east-1" };
 			string serviceUrl = System.Configuration.ConfigurationManager.AppSettings["S3ServiceUrl"];
 			if (!String.IsNullOrEmpty(serviceUrl)) config.ServiceURL = serviceUrl;
+			else config.RegionEndpoint = Amazon.RegionEndpoint.USEast1;
 			return new AmazonS3Client(new SessionAWSCredentials(creds.key_id, creds.secret_key, creds.token), config);
 		}
 

@@ -39,10 +39,8 @@ namespace EvveLio.Request
             {
                 try
                 {
-                    HttpWebRequest request = (HttpWebRequest)WebRequest.Create(url);
-                    request.Method = "POST";
+                    HttpWebRequest request = RequestFactory.getStandardRequest(url, data.Length);
                     request.ContentType = "application/json";
-                    request.ContentLength = data.Length;
                     using (Stream s = request.GetRequestStream())
                     {
                         s.Write(data, 0, data.Length);

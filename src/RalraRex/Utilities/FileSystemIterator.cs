@@ -69,12 +69,6 @@ namespace RalraRex.Utilities
                         {
                             isDirectory = true;
 
-                            // A link to a folder is not followed: links can lead back up the tree.
-                            if ((wfd.Attributes & FileAttributes.ReparsePoint) != 0)
-                            {
-                                continue;
-                            }
-
                             if (!dirGoNoGo(fullPathName))
                             {
                                 continue;

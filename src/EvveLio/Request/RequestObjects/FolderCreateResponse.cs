@@ -18,8 +18,8 @@ namespace EvveLio.Request.RequestObjects
         public string path 
         {
             get { return this._path; }
-            // Forward slashes from the server are turned into backslashes. A null value throws
-            // here.
+            // Forward slashes from the server are turned into the system's separator. A null value
+            // throws here.
             set { this._path = value.Replace('/', System.IO.Path.DirectorySeparatorChar); }
         }
         public OperationResult operation_result { get; set; }

@@ -45,6 +45,7 @@ namespace RalraRex.InterApp.Remoting.ClientServer
                 {
                     startAllServers();
                 }
+                if (_commands == null) return null;
 
                 // Up to four attempts, sleeping 200, 300, 400 and 500 ms after each failure. That
                 // is 1.4 s in total before null is returned.
