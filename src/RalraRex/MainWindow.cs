@@ -85,6 +85,10 @@ namespace RalraRex
                 }
             })));
 
+            // The selector's labels are 13 px high: a larger font draws no text in them, and Mono's
+            // LinkLabel draws right-aligned text only in part, so they are left-aligned here.
+            weekDays.Font = new System.Drawing.Font(Font.FontFamily, 7F);
+            foreach (Control label in weekDays.Controls) if (label is LinkLabel) ((LinkLabel)label).TextAlign = System.Drawing.ContentAlignment.TopLeft;
             weekDays.setFromStringState(Settings.GetSetting(Settings.SettingKey.WeekDaySelectionState).value);
             monthDays.setFromStateString(Settings.GetSetting(Settings.SettingKey.MonthDaySelectionState).value);
             weekDays.ChangesMade += (s, e) => Settings.SetValue(Settings.SettingKey.WeekDaySelectionState, weekDays.getStateString());

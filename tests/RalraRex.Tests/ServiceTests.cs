@@ -50,11 +50,13 @@ namespace RalraRex.Tests
         public void Dispose()
         {
             SingleInstanceClients.stopAllClients();
+            // Only the service of this test's own output folder is ended.
+            string service = typeof(ServiceStarter).Assembly.Location + "\0--service";
             foreach (string cmdline in Directory.GetDirectories("/proc").Where(d => File.Exists(d + "/cmdline")))
             {
                 try
                 {
-                    if (File.ReadAllText(cmdline + "/cmdline").Contains("RalraRex.exe\0--service"))
+                    if (File.ReadAllText(cmdline + "/cmdline").Contains(service))
                         System.Diagnostics.Process.GetProcessById(int.Parse(Path.GetFileName(cmdline))).Kill();
                 }
                 catch (Exception) { }

@@ -166,7 +166,7 @@ namespace EvveLio.DataTransfer
             startInfo.UseShellExecute = false;
             startInfo.CreateNoWindow = true;
             startInfo.WorkingDirectory = FileManager.getWorkingDir();
-            // The executable must sit in the working directory.
+            // The bundled executable is taken from the working directory when it is there.
             startInfo.FileName = FileManager.getWorkingDir().TrimEnd('\\') + "\\ValvaRo.exe";
             // Without the bundled tool, librsync's rdiff on the PATH takes the same command line.
             if (!File.Exists(startInfo.FileName)) startInfo.FileName = "rdiff";

@@ -25,20 +25,20 @@ namespace RalraRex.Controls
             FormBorderStyle = FormBorderStyle.FixedDialog;
             MaximizeBox = MinimizeBox = false;
             StartPosition = FormStartPosition.CenterParent;
-            ClientSize = new Size(360, 170);
+            ClientSize = new Size(405, 170);
             sharePathBox = addRow("Share path (\\\\server\\share):", sharePath, 0);
             usernameBox = addRow("Username:", username, 1);
             domainBox = addRow("Domain:", domain, 2);
             passwordBox = addRow("Password:", "", 3);
             passwordBox.UseSystemPasswordChar = true;
-            AcceptButton = addButton("OK", DialogResult.OK, 190);
-            CancelButton = addButton("Cancel", DialogResult.Cancel, 275);
+            AcceptButton = addButton("OK", DialogResult.OK, 235);
+            CancelButton = addButton("Cancel", DialogResult.Cancel, 320);
         }
 
         private TextBox addRow(string label, string value, int row)
         {
-            Controls.Add(new Label { Text = label, Location = new Point(10, 13 + row * 30), Size = new Size(150, 20) });
-            TextBox box = new TextBox { Text = value ?? "", Location = new Point(165, 10 + row * 30), Size = new Size(185, 20) };
+            Controls.Add(new Label { Text = label, Location = new Point(10, 13 + row * 30), Size = new Size(195, 20) });
+            TextBox box = new TextBox { Text = value ?? "", Location = new Point(210, 10 + row * 30), Size = new Size(185, 20) };
             Controls.Add(box);
             return box;
         }
