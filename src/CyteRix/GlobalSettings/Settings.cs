@@ -300,9 +300,14 @@ namespace RalraRex
             // setting is the same object as searchParam, so Load fills in the value on the object
             // that was built with only the key.
             var setting = searchParam;
-            setting.Load(dc);
-
-            dc.Dispose();
+            try
+            {
+                setting.Load(dc);
+            }
+            finally
+            {
+                dc.Dispose();
+            }
 
             return setting;
         }

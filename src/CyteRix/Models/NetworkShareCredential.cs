@@ -118,9 +118,9 @@ namespace CyteRix.Models
         {
             foreach (NetworkShareCredential share in this)
             {
-                // Case-sensitive prefix match, unlike Remove. Any path starting with a stored path
-                // counts, including subfolders.
-                if (sharePath.StartsWith(share.sharePath))
+                // Case-sensitive match, unlike Remove. The stored path itself counts, and so does
+                // any path below it, including subfolders.
+                if (sharePath == share.sharePath || sharePath.StartsWith(share.sharePath.TrimEnd('\\') + "\\"))
                 {
                     return true;
                 }

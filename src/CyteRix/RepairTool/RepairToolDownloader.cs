@@ -65,10 +65,11 @@ namespace CyteRix.RepairTool {
                 }
 
                 if (repairToolUpdated) {
-                    Process repairTool = new Process {
+                    using (Process repairTool = new Process {
                         StartInfo = { FileName = SystemInfo.getAppPath() + "\\RTool.exe", Arguments = string.Join(" ", Args) }
-                    };
-                    return repairTool.Start();
+                    }) {
+                        return repairTool.Start();
+                    }
 
                 }
 

@@ -108,6 +108,7 @@ namespace CyteRix.RemoteData.Backup
         private object FOLDER_CREATE_LOCK = new object();
         private object COMPLETE_LOCK = new object();
         private object VERSION_COMPLETE__LOCK = new object();
+        private object PROCESSING_DONE_LOCK = new object();
 
         private IBackupProgress progress;
         private long filesAdded;
@@ -419,7 +420,7 @@ namespace CyteRix.RemoteData.Backup
                             FileDataCheckResponse checkResult = myClient.fileDataCheck(datacheckKeys);
                             foreach (FileDataCheckResponseItem item in checkResult.check_results)
                             {
-                                dataCheckResults.Add(item.datakey, item.found);
+                                dataCheckResults[item.datakey] = item.found;
                             }
                         }
                         foreach (DataCheckQueueItem queueItem in dataCheckQueueItems)
@@ -472,7 +473,13 @@ namespace CyteRix.RemoteData.Backup
                     }
                     catch (Exception ex)
                     {
+                        // When the check request itself fails, the whole batch falls back to a
+                        // normal upload rather than being dropped.
                         Logger.logException(ex, Logger.LogFile.BACKUP);
+                        foreach (DataCheckQueueItem queueItem in dataCheckQueueItems)
+                        {
+                            uploadQueue.Add(new UploadQueueItem(queueItem, _fileAccessor));
+                        }
                     }
 
                 }
@@ -1527,7 +1534,7 @@ namespace CyteRix.RemoteData.Backup
                                 _outOfSpace = true;
 
                                 folderIkeyResultMapping[fileItem.ikey].Dispose();
-                                
+                                folderIkeyResultMapping.Remove(fileItem.ikey);
                                 continue;
                             }
                         }
@@ -1558,7 +1565,7 @@ namespace CyteRix.RemoteData.Backup
             {
                 Logger.logException(ex, Logger.LogFile.BACKUP);
             }
-            // Items that did not succeed, including those disposed under 413, are passed to
+            // Items that did not succeed, other than those disposed under 413, are passed to
             // failure handling.
             handleCompleteFailure(folderIkeyResultMapping.Values.ToList());
             return successItems;
@@ -1740,7 +1747,7 @@ namespace CyteRix.RemoteData.Backup
                 if (item.isVersionUpload && !(item.isWholeFileVersionUpload))
                 {
                     //find the transferred bytes of the whole file BEFORE calculating the increment
-                    long transferredBytes = e.transferred * ((long)(item.size / item.deltaSize));
+                    long transferredBytes = (long)(e.transferred * ((double)item.size / item.deltaSize));
                     progress.currentFileBytesComplete = transferredBytes;
                     progress.incrementBytesUploaded(item.getUploadedBytesIncrement(transferredBytes, false));
                 }
@@ -1765,11 +1772,14 @@ namespace CyteRix.RemoteData.Backup
         {
             // Repeat calls return at once. Several threads reach this from backupIsComplete and
             // from the completer's exit.
-            if (_settingProcessingDone)
+            lock (PROCESSING_DONE_LOCK)
             {
-                return;
+                if (_settingProcessingDone)
+                {
+                    return;
+                }
+                _settingProcessingDone = true;
             }
-            _settingProcessingDone = true;
 
             if (progressClient == null)
             {

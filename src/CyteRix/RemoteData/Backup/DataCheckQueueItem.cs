@@ -51,7 +51,7 @@ namespace CyteRix.RemoteData.Backup {
                   string.IsNullOrEmpty(pathToSig) ||
                   string.IsNullOrEmpty(sighash))
               {
-
+                  Dispose();
                   throw new Exception("Failed to generate check data for file: " + filePath);
 
               }

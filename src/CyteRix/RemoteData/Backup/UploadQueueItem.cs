@@ -69,6 +69,7 @@ namespace CyteRix.RemoteData.Backup {
             if (existingChecksum.Length == 32)
             {
                 string existingSignaturePath = "";
+                string pathToDeltaFile = "";
                 try {
 
 
@@ -78,7 +79,7 @@ namespace CyteRix.RemoteData.Backup {
 
                     existingSighash = sig.sigHash;
 
-                    string pathToDeltaFile = JahDiff.getDeltaFile(filePath, sig.sig, fileAccessor);
+                    pathToDeltaFile = JahDiff.getDeltaFile(filePath, sig.sig, fileAccessor);
                     deltaChecksum = FileManager.getMD5FromFile(pathToDeltaFile, fileAccessor);
                     existingSignaturePath = JahDiff.getFileSignaturePath(pathToDeltaFile, fileAccessor);
                     deltaSighash = FileManager.getMD5FromFile(existingSignaturePath, fileAccessor);
@@ -101,6 +102,8 @@ namespace CyteRix.RemoteData.Backup {
 
                     //  Delete tmp.sig file
                     if (!string.IsNullOrEmpty(existingSignaturePath)) { File.Delete(existingSignaturePath); }
+                    //  Delete a delta file that is not used
+                    if (!isVersionUpload && !string.IsNullOrEmpty(pathToDeltaFile)) { File.Delete(pathToDeltaFile); }
                 }
             }
 
