@@ -192,8 +192,7 @@ namespace EvveLio
         }
 
         /// <summary>
-        /// The useRRS flag picks reduced redundancy or standard storage. The upload methods below
-        /// still pass ReducedRedundancy explicitly.
+        /// The useRRS flag picks reduced redundancy or standard storage for every upload below.
         /// </summary>
         public Client(string clientToken, string appNameKey, string workingDirectory, bool useRRS, string protocol = "https")
             : this(workingDirectory, useRRS ? S3StorageClass.ReducedRedundancy : S3StorageClass.Standard, protocol)
@@ -310,7 +309,7 @@ namespace EvveLio
             // The caller runs this uploader. Unlike uploadFile, it does not check for existing
             // data or send the completion, and it uses the configured thread count, twice the
             // processor count.
-            UploadUtility uploadUtility = new UploadUtility(filePath, size, uCreds.upload_bucket, objectKey, S3StorageClass.ReducedRedundancy,
+            UploadUtility uploadUtility = new UploadUtility(filePath, size, uCreds.upload_bucket, objectKey, _storageClass,
                 this.accessToken, this.tokenSecret, userId, this.fileAccessor, checksum, _uploadThreadCount);
 
             return uploadUtility;
@@ -366,7 +365,7 @@ namespace EvveLio
             {
 
                 UploadCredentialsResponse uCreds = this.getUploadCredentials(false);
-                UploadUtility uploadUtility = new UploadUtility(filePath, size, uCreds.upload_bucket, checksum + "." + sigHash, S3StorageClass.ReducedRedundancy,
+                UploadUtility uploadUtility = new UploadUtility(filePath, size, uCreds.upload_bucket, checksum + "." + sigHash, _storageClass,
                     this.accessToken, this.tokenSecret, userId, this.fileAccessor, checksum);
 
                 // The asynchronous upload is waited on synchronously. The completion request must
@@ -446,15 +445,15 @@ namespace EvveLio
             // MD5 of its own signature form the object key, "deltaMD5.deltaSigMD5".
             string deltaPath = JahDiff.getDeltaFile(filePath, oldSignature, this.fileAccessor);
 
-            string deltaMD5 = DataTransfer.FileManager.getMD5FromFile(deltaPath, this.fileAccessor);
-
-            string deltaSigPath = JahDiff.getFileSignaturePath(deltaPath, this.fileAccessor);
-            string deltaSigMD5 = DataTransfer.FileManager.getMD5FromFile(deltaSigPath, this.fileAccessor);
-
             if (string.IsNullOrEmpty(deltaPath))
             {
                 throw new Exception("error creating delta for file: " + filePath);
             }
+
+            string deltaMD5 = DataTransfer.FileManager.getMD5FromFile(deltaPath, this.fileAccessor);
+
+            string deltaSigPath = JahDiff.getFileSignaturePath(deltaPath, this.fileAccessor);
+            string deltaSigMD5 = DataTransfer.FileManager.getMD5FromFile(deltaSigPath, this.fileAccessor);
 
 
             // The new signature hash comes from the signature file on disk. The old one is hashed
@@ -465,7 +464,7 @@ namespace EvveLio
             long deltaFileSize = new System.IO.FileInfo(deltaPath).Length;
 
             UploadCredentialsResponse uCreds = getUploadCredentials(this.accessToken, this.tokenSecret, this.userId, false);
-            UploadUtility uploadUtility = new UploadUtility(deltaPath, deltaFileSize, uCreds.upload_bucket, deltaMD5 + "." + deltaSigMD5, S3StorageClass.ReducedRedundancy,
+            UploadUtility uploadUtility = new UploadUtility(deltaPath, deltaFileSize, uCreds.upload_bucket, deltaMD5 + "." + deltaSigMD5, _storageClass,
                 this.accessToken, this.tokenSecret, this.userId, this.fileAccessor, deltaMD5);
 
             IAsyncResult iasync = uploadUtility.BeginUpload(null, null);
@@ -799,7 +798,7 @@ namespace EvveLio
 
             // Files directly under the root are listed first. Folders and their files follow, so
             // the snapshot holds every active item in the tree.
-            List<FileDetail> fileList = this.getFileList(this._rootResourceId);
+            List<FileDetail> fileList = this.getFileList(this.rootResourceId);
 
             foreach (FileDetail f in fileList)
             {

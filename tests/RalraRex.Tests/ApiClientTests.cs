@@ -2,8 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading;
+using Amazon.S3;
 using EvveLio.DataTransfer;
 using EvveLio.Request.RequestObjects;
+using EvveLio.Request.RequestObjects.Account;
 using RalraRex.ResourceLimits;
 using Xunit;
 
@@ -95,6 +98,45 @@ namespace RalraRex.Tests
                 Assert.True(client.downloadResource(stored.resource_id, back, FileManager.getMD5FromByteArray(data)));
                 Assert.Equal(data, File.ReadAllBytes(back));
             }
+        }
+
+        [Fact]
+        public void UploadsUseTheClientsStorageClass()
+        {
+            var accessor = new VSS.StandardFile();
+            string path = write("s.bin", Guid.NewGuid().ToByteArray());
+            string key = FileManager.getMD5FromFile(path, accessor) + "." + FileManager.getMD5FromFile(JahDiff.getFileSignaturePath(path, accessor), accessor);
+            upload(path, client.rootResourceId);
+            var s3 = client.getMultiPartUploader(path, 16, key, "")._currentClient;
+            var stored = s3.ListObjectsV2(new Amazon.S3.Model.ListObjectsV2Request { BucketName = client.getUploadCredentials(false).upload_bucket, Prefix = key }).S3Objects.Single();
+            Assert.Equal(S3StorageClass.Standard, stored.StorageClass);
+        }
+
+        [Fact]
+        public void UploaderGivenAClientStoresTheFileAndCallsBack()
+        {
+            var accessor = new VSS.StandardFile();
+            string path = write("c.bin", Guid.NewGuid().ToByteArray());
+            string sum = FileManager.getMD5FromFile(path, accessor);
+            string bucket = client.getUploadCredentials(false).upload_bucket;
+            var s3 = client.getMultiPartUploader(path, 16, sum, sum)._currentClient;
+            var called = new ManualResetEvent(false);
+            new UploadUtility(path, 16, bucket, sum, S3StorageClass.Standard, client.accessToken, client.tokenSecret, client.userId, accessor, sum, 5, s3).BeginUpload(r => called.Set(), null);
+            Assert.True(called.WaitOne(30000));
+            Assert.Equal(16, s3.GetObjectMetadata(bucket, sum).ContentLength);
+        }
+
+        [Fact]
+        public void SnapshotOfAFreshClientListsTheRootFiles()
+        {
+            var stored = upload(write("r.bin", Guid.NewGuid().ToByteArray()), client.rootResourceId);
+            Assert.Contains(new ALTANIXClient().getSyncFolderChangeLogSnapshot(), e => e.resource_id == stored.resource_id);
+        }
+
+        [Fact]
+        public void ExtensionExclusionsLoseTheirDotsAfterSpaces()
+        {
+            Assert.Equal("exe,tmp", new AccountDefaultExtensionExclusionsResponse { exclude = ".exe, .tmp" }.ToString());
         }
 
         [Fact]

@@ -49,9 +49,10 @@ namespace EvveLio.Async
 
         public static T endExecute(AsyncResult<T> result)
         {
-            // Blocks until completion, then rethrows any stored exception; after a failure
-            // AsyncState would hold default(T).
+            // Blocks until completion, then releases the wait handle and rethrows any stored
+            // exception; after a failure AsyncState would hold default(T).
             result.AsyncWaitHandle.WaitOne();
+            result.AsyncWaitHandle.Close();
             result.throwStoredException();
             return (T)result.AsyncState;
         }

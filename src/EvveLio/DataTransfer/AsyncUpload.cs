@@ -37,8 +37,9 @@ namespace EvveLio.DataTransfer
             get
             {
                 // Measured against the wall clock, so the rate keeps falling while no bytes
-                // arrive. Example: 5000 bytes after 2 seconds gives 2500.
-                return (long)(this.bytesComplete / ((DateTime.Now - this.startTime).TotalSeconds)); 
+                // arrive. Example: 5000 bytes after 2 seconds gives 2500; no time elapsed gives 0.
+                double seconds = (DateTime.Now - this.startTime).TotalSeconds;
+                return seconds > 0 ? (long)(this.bytesComplete / seconds) : 0; 
             }
         }
         public object userState;

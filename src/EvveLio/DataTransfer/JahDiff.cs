@@ -82,6 +82,7 @@ namespace EvveLio.DataTransfer
             string signatureFile = FileManager.writeBytesToRandomFile(signature);
             string deltaPath = FileManager.getRandomFileName();
             runRDiff(RDiffCommandType.delta, fileAccessor.getFilePath(fileName), signatureFile, "", deltaPath);
+            File.Delete(signatureFile);
 
             if (File.Exists(deltaPath))
             {
@@ -91,6 +92,7 @@ namespace EvveLio.DataTransfer
                     return deltaPath;
                 }
             }
+            File.Delete(deltaPath);
             return "";
         }
 
@@ -115,7 +117,8 @@ namespace EvveLio.DataTransfer
                     if (File.Exists(fileName))
                     {
                         // The old file is moved aside so the move below does not fail because the
-                        // target exists.
+                        // target exists; a copy left by an earlier interrupted patch goes first.
+                        File.Delete(fileName + ".TMP");
                         File.Move(fileName, fileName + ".TMP");
                     }
                     File.Move(newFile, fileName);

@@ -80,6 +80,10 @@ namespace EvveLio.DataTransfer
 				UploadCredentialsResponse creds = Client.getUploadCredentials(this._accessToken, tokenSecret, this._userId, false);
 				_currentClient = newClient(creds);
 			}
+			else
+			{
+				_currentClient = amazonClient;
+			}
 		}
 
 		/// <summary>
@@ -98,6 +102,7 @@ namespace EvveLio.DataTransfer
 		{			
 			MultiPartAsyncResult asyncResult = new MultiPartAsyncResult();
 			asyncResult.AsyncState = AsyncState;
+			asyncResult.Callback = callback;
 			this.asyncResult = asyncResult;
 
 			try
@@ -607,7 +612,12 @@ namespace EvveLio.DataTransfer
 									}
 								}
 								// Each part gets exactly one retry; a second failure is recorded
-								// as the worker's error.
+								// as the worker's error. The part's stream, partly read by the
+								// failed attempt, is rewound first.
+								if (request.useStream)
+								{
+									request.InputStream.Position = 0;
+								}
 								_uploader.addResponse(_s3Client.UploadPart(request));
 							}
 							catch (ThreadAbortException)
@@ -697,13 +707,20 @@ namespace EvveLio.DataTransfer
 		
 		internal Exception Exception { get; set; }
 
+		internal AsyncCallback Callback { get; set; }
+
 		/// <summary>
 		/// The handle is a ManualResetEvent, so once set it stays signalled for every later waiter.
+		/// The caller's callback, if any, runs after it is set.
 		/// </summary>
 		public void SignalWaitHandle()
 		{
 			this.IsCompleted = true;
 			this._waitHandle.Set();
+			if (this.Callback != null)
+			{
+				this.Callback(this);
+			}
 		}
 	}
 

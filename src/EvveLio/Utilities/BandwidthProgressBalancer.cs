@@ -34,9 +34,8 @@ namespace EvveLio.Utilities
         public int GetNextByteLength()
         {
             var timeElapsed = DateTime.Now - _lastUpdate;
-            // Zero elapsed time makes the float division infinite, and the int cast of that value
-            // is undefined.
-            int timeElapsedMilliSec = (int)timeElapsed.TotalMilliseconds;
+            // At least 1 ms is counted, so the division below never divides by zero.
+            int timeElapsedMilliSec = Math.Max(1, (int)timeElapsed.TotalMilliseconds);
 
             _lastUpdate = DateTime.Now;
 

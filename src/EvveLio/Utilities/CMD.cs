@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Threading.Tasks;
 
 namespace EvveLio.Utilities
 {
@@ -24,7 +25,6 @@ namespace EvveLio.Utilities
 
         public static void RunCMD(int timeout, bool waitForExit, string command, params string[] args)
         {
-            if (args.Length == 0) return;
             Process proc = new Process();
             proc.StartInfo.WorkingDirectory = Environment.GetFolderPath(Environment.SpecialFolder.System);
             proc.StartInfo.FileName = "cmd.exe";
@@ -35,6 +35,9 @@ namespace EvveLio.Utilities
             proc.StartInfo.RedirectStandardOutput = true;
             proc.StartInfo.RedirectStandardError = true;
             proc.Start();
+            // Both outputs are drained while the command runs, so a full pipe cannot block it.
+            proc.BeginOutputReadLine();
+            Task<string> error = proc.StandardError.ReadToEndAsync();
             proc.StandardInput.WriteLine(proc.StartInfo.Arguments);
             proc.StandardInput.Flush();
             proc.StandardInput.WriteLine("exit");
@@ -42,10 +45,16 @@ namespace EvveLio.Utilities
 
             if (waitForExit)
             {
-                proc.WaitForExit(timeout);
-                if (proc.ExitCode != 0)
+                // A command still running after the timeout is left to run, as without waiting.
+                if (proc.WaitForExit(timeout))
                 {
-                    throw new Exception(proc.StandardError.ReadToEnd());
+                    using (proc)
+                    {
+                        if (proc.ExitCode != 0)
+                        {
+                            throw new Exception(error.Result);
+                        }
+                    }
                 }
             }
         }

@@ -32,8 +32,8 @@ namespace EvveLio.Utilities
                 st.Year = Convert.ToInt16(newTime.Year);
                 st.Hour = (short)newTime.Hour;
                 st.Minute = (short)newTime.Minute;
-                st.Milliseconds = (short)DateTime.Now.Millisecond;
-                st.Second = (short)DateTime.Now.Second;
+                st.Milliseconds = (short)newTime.Millisecond;
+                st.Second = (short)newTime.Second;
 
                 // The native return value is not checked, and any managed exception is swallowed,
                 // so callers get no signal of success or failure.

@@ -30,9 +30,8 @@ namespace EvveLio.Request.RequestObjects.Account
 
             for (int i = 0; i < elements.Length; i++)
             {
-                // The dot is stripped before spaces are trimmed, so " .tmp" keeps its dot and
-                // yields ".tmp".
-                elements[i] = elements[i].TrimStart(new char[] { '.' }).Trim();
+                // Spaces are trimmed before the dot is stripped, so " .tmp" yields "tmp".
+                elements[i] = elements[i].Trim().TrimStart(new char[] { '.' });
             }
 
             return String.Join(",", elements);
