@@ -238,6 +238,18 @@ namespace RalraRex.Tests
         }
 
         [Fact]
+        public void ADropWhileAFullRunIsRunningLeavesTheFullRunAsItWas()
+        {
+            Write("a.txt", "data of a");
+            Select(root);
+            var run = new BackupAsync(new LocalBackupProgressReporter(this), new LocalBackupProgress());
+            Assert.Equal(RunBackupReturnCode.OK, run.runBackup(false));
+            Assert.Equal(RunBackupReturnCode.ALREADY_RUNNING, run.runBackup(true));
+            WaitForEnd(run, 60);
+            Assert.Equal(new[] { "a.txt" }, ServerFiles(root).Keys.ToArray());
+        }
+
+        [Fact]
         public void TrialRunStopsAtThirtyFiles()
         {
             // 29 files already backed up from elsewhere on this device.

@@ -115,5 +115,22 @@ namespace RalraRex.Tests
             Assert.True(waitFor(() => SafeClientCommands.runSafeCommand(SafeClientCommands.COMMAND.START_BACKUP) && waitFor(() => licenceErrors > 0, 1), 20), "licence error");
             Assert.Equal(RemoteCommands.BackupState.STOPPED, SafeClientCommands.getBackupState());
         }
+
+        [Fact]
+        public void AProgressSignalWithoutTheProgressObjectDoesNotThrow()
+        {
+            // A server whose remote object could not be obtained: the getter logs and gives null.
+            var field = typeof(SingleInstanceServers).GetField("_backupProgress", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
+            field.SetValue(null, System.Runtime.Serialization.FormatterServices.GetUninitializedObject(typeof(RalraRex.InterApp.Remoting.IPCServer)));
+            try
+            {
+                Assert.Null(SingleInstanceServers.backupProgress);
+                SafeServerCommands.signalProgressUpdate(true);
+            }
+            finally
+            {
+                field.SetValue(null, null);
+            }
+        }
     }
 }

@@ -100,7 +100,7 @@ namespace RalraRex.Queues
                 {
                     zipperWrite.writeLine(JsonConvert.SerializeObject(item, Newtonsoft.Json.Formatting.None));
                     // totalAdded counts items in both memory and file.
-                    this.totalAdded++;
+                    System.Threading.Interlocked.Increment(ref this.totalAdded);
                 }
 
                 if (!this.fileUsed) this.fileUsed = true;
@@ -111,7 +111,7 @@ namespace RalraRex.Queues
                 lock (this._buffer)
                 {
                     this._buffer.Add(item);
-                    this.totalAdded++;
+                    System.Threading.Interlocked.Increment(ref this.totalAdded);
                 }
             }
         }

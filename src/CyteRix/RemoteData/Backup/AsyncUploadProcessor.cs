@@ -1836,7 +1836,7 @@ namespace CyteRix.RemoteData.Backup
         {
             //send backup progress at most every 2 seconds
             
-            long length = Environment.TickCount - lastSiteUpdate;
+            long length = (uint)(Environment.TickCount - lastSiteUpdate);
             // Environment.TickCount is in milliseconds, so this sends at most once every 2
             // seconds.
             if (length > 2000L)

@@ -85,14 +85,14 @@ namespace RalraRex.RemoteData.Backup
         // spawns a thread to run the backup
         public RunBackupReturnCode runBackup(bool dragDropBackup)
         {
-            _dragDropBackup = dragDropBackup;
-            riskFilesQueue = new List<BackupQueueItem>();
-
             if (_backupThread != null && _backupThread.IsAlive)
             {
                 Logger.logMessage("backup thread already running - Aborting", Logger.LogFile.BACKUP);
                 return RunBackupReturnCode.ALREADY_RUNNING;
             }
+
+            _dragDropBackup = dragDropBackup;
+            riskFilesQueue = new List<BackupQueueItem>();
 
             if (RalraRex.ResourceLimits.ResourceLimits.backupLicenseCheck() == false)
             {
@@ -192,9 +192,9 @@ namespace RalraRex.RemoteData.Backup
                 }
             }
 
-            // TickCount wraps about every 24.9 days; the subtraction stays correct across a single
-            // wrap.
-            if (Environment.TickCount - _lastSiteProgressUpdate > BackupSiteStatsUpdateIntervalMS && processor != null)
+            // TickCount wraps about every 24.9 days; the difference taken as unsigned stays correct
+            // across a single wrap.
+            if ((uint)(Environment.TickCount - _lastSiteProgressUpdate) > BackupSiteStatsUpdateIntervalMS && processor != null)
             {
                 processor.updateSiteBackupProgressAsync(this.progress);
                 _lastSiteProgressUpdate = Environment.TickCount;
@@ -424,6 +424,8 @@ namespace RalraRex.RemoteData.Backup
                     {
                         VSSFileAccessor.stopSnapshotAsync();
                     }
+                    this.progressTimer.Dispose();
+                    altanixClient.Dispose();
                     return;
                 }
                 
@@ -473,6 +475,7 @@ namespace RalraRex.RemoteData.Backup
                     if (_dragDropBackup == false) Settings.SetValue(Settings.SettingKey.LastBackupTime, DateTime.Now.ToString());
                     _threadStop = false;
                     GC.Collect();
+                    this.progressTimer.Dispose();
                     altanixClient.Dispose();
                     GC.Collect();
                     return;
@@ -520,6 +523,7 @@ namespace RalraRex.RemoteData.Backup
             catch( Exception e)
             {
                 Logger.logException(e, Logger.LogFile.BACKUP);
+                progressTimer?.Dispose();
             }
         }
 

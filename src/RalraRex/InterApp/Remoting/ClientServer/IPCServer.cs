@@ -109,10 +109,11 @@ namespace RalraRex.InterApp.Remoting.ClientServer
 
         public static void signalProgressUpdate(bool forceUpdate)
         {
-            // Sends at most one update per 100 ms unless forced.
-            if (Environment.TickCount - lastProgressUpdate > 100 || forceUpdate)
+            // Sends at most one update per 100 ms unless forced. The difference is taken as
+            // unsigned so it stays right when TickCount wraps.
+            if ((uint)(Environment.TickCount - lastProgressUpdate) > 100 || forceUpdate)
             {
-                SingleInstanceServers.backupProgress.signalUpdateAllPoperties();
+                SingleInstanceServers.backupProgress?.signalUpdateAllPoperties();
                 lastProgressUpdate = Environment.TickCount;
             }
         }
