@@ -276,15 +276,19 @@ namespace RalraRex.Panels
 
         private void safeDisplayUpdate()
         {
-            // The loop never exits. Any exception in one pass is discarded, so polling goes on,
-            // including passes made before the control's handle exists.
-            while (true)
+            // The loop ends once the panel is disposed. Any exception in one pass is discarded, so
+            // polling goes on. No pass is made before the control's handle exists, as without it
+            // the controls could not be reached through Invoke.
+            while (!IsDisposed)
             {
                 try
                 {
                     // Waits 200 ms per pass, so the display refreshes about five times a second.
                     Thread.Sleep(200);
-                    updateDisplay();
+                    if (IsHandleCreated)
+                    {
+                        updateDisplay();
+                    }
                 }
                 catch (Exception)
                 {

@@ -174,6 +174,48 @@ namespace RalraRex.Tests
         }
 
         [Fact]
+        public void ProgressPanelIsReleasedOnceDisposed()
+        {
+            var panel = disposedProgressPanel();
+            for (int i = 0; i < 20 && panel.IsAlive; i++)
+            {
+                System.Threading.Thread.Sleep(250);
+                GC.Collect();
+                GC.WaitForPendingFinalizers();
+            }
+            Assert.False(panel.IsAlive);
+        }
+
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        static WeakReference disposedProgressPanel()
+        {
+            var panel = new ProgressPanel();
+            panel.Dispose();
+            return new WeakReference(panel);
+        }
+
+        [Fact]
+        public void SkinButtonWithoutAnIconDrawsItsTextWithTheIconSetRight()
+        {
+            var button = new SkinButton { Size = new Size(80, 29), leftAlignIcon = false, text = "Done" };
+            var withText = new Bitmap(80, 29);
+            button.DrawToBitmap(withText, new Rectangle(0, 0, 80, 29));
+            button.text = "";
+            var blank = new Bitmap(80, 29);
+            button.DrawToBitmap(blank, new Rectangle(0, 0, 80, 29));
+            Assert.Contains(Enumerable.Range(0, 80 * 29), i => withText.GetPixel(i % 80, i / 80) != blank.GetPixel(i % 80, i / 80));
+        }
+
+        [Fact]
+        public void SkinPanelTakesAZeroHeight()
+        {
+            var panel = new RalraRex.Controls.SkinV2.Panel { Size = new Size(100, 50) };
+            panel.Size = new Size(100, 0);
+            panel.Size = new Size(100, 50);
+            panel.DrawToBitmap(new Bitmap(100, 50), new Rectangle(0, 0, 100, 50));
+        }
+
+        [Fact]
         public void SkinControlsTakeValuesAndStyles()
         {
             var bar = new SkinProgressBar { Size = new Size(100, 19), value = 1.5f, subBarValue = 0.25f, colorThemeType = SkinProgressBar.ColorThemeType.BLUE };

@@ -439,11 +439,16 @@ namespace RalraRex.Controls
         /// A node's Checked flag is true only when state is 0. Check events are suppressed while
         /// Checked is set, so loading a stored state never writes back to the store through
         /// OnAfterCheck. The box is repainted by hand only when the image index changed but Checked
-        /// did not, because setting Checked already repaints.
+        /// did not, because setting Checked already repaints. The loader threads assign states to
+        /// nodes not yet in the tree, which raise no check events, so they leave the flag alone.
         /// </summary>
         private void assignState(TreeNode tn, int state)
         {
-            _skipCheckEvents = true;
+            bool inTree = (tn.TreeView != null);
+            if (inTree)
+            {
+                _skipCheckEvents = true;
+            }
 
             bool check = (state == 0);
             bool invalidate = (tn.StateImageIndex != state);
@@ -459,7 +464,10 @@ namespace RalraRex.Controls
             {
                 Invalidate(GetCheckRect(tn));
             }
-            _skipCheckEvents = false;
+            if (inTree)
+            {
+                _skipCheckEvents = false;
+            }
         }
 
         /// <summary>
@@ -534,10 +542,12 @@ namespace RalraRex.Controls
                 {
                     try
                     {
-                        Graphics g = this.CreateGraphics();
-                        foreach (TreeNode tn in _intermediateNodes)
+                        using (Graphics g = this.CreateGraphics())
                         {
-                            g.DrawImage(_intermediateImage, GetCheckRect(tn).Location);
+                            foreach (TreeNode tn in _intermediateNodes)
+                            {
+                                g.DrawImage(_intermediateImage, GetCheckRect(tn).Location);
+                            }
                         }
                         _intermediateNodes.Clear();
                     }
@@ -646,13 +656,13 @@ namespace RalraRex.Controls
                     this.Invoke(new MethodInvoker(delegate { nText = Nodes[0].Nodes[i].Text; }));
                 }
                 catch (Exception) { }
-                if (Nodes[0].Nodes[i].Text.StartsWith(@"\\"))
+                if (nText.StartsWith(@"\\"))
                 {
                     if (String.IsNullOrEmpty(networkPathToRemove))
                     {
                         nodeRemoveIndexes.Add(i);
                     }
-                    else if (Nodes[0].Nodes[i].Text.ToLower() == networkPathToRemove.ToLower())
+                    else if (nText.ToLower() == networkPathToRemove.ToLower())
                     {
                         nodeRemoveIndexes.Add(i);
                     }

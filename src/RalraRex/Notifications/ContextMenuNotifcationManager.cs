@@ -126,12 +126,15 @@ namespace RalraRex.Notifications
                 inObj options = (inObj)o;
 
                 // The icon is cloned so the new window does not share the caller's Image across
-                // threads. A null icon throws here and nothing is shown.
-                ContextNotification cn = new ContextNotification((Image)options.icon.Clone(), options.title, options.message,
-                    options.linkTarget, options.sticky, options.stickyOffset);
-
-                // Blocks this thread until the notification closes.
-                cn.ShowDialog(null);
+                // threads. A null icon throws here and nothing is shown. The window and the clone
+                // are disposed once it closes.
+                using (Image icon = (Image)options.icon.Clone())
+                using (ContextNotification cn = new ContextNotification(icon, options.title, options.message,
+                    options.linkTarget, options.sticky, options.stickyOffset))
+                {
+                    // Blocks this thread until the notification closes.
+                    cn.ShowDialog(null);
+                }
             }
             catch (Exception)
             {

@@ -131,19 +131,26 @@ namespace RalraRex.Panels
         void prepareBackupController()
         {
             // The controller and the progress object are created once and reused for later drops,
-            // so the event handlers are attached only once.
-            if (_backupController == null)
+            // so the event handlers are attached only once. Drops run on threads of their own, so
+            // the check and the creation are made under the queue's lock.
+            lock (dropHolder)
             {
-                _progress = new LocalBackupProgress();
-                _backupController = new BackupAsync(new LocalBackupProgressReporter(this), _progress);
-                _backupController.BackupStopped += _backupController_BackupStopped;
-                _backupController.BackupPaused += _backupController_BackupPaused;
-                _backupController.BackupRunning += _backupController_BackupRunning;
+                if (_backupController == null)
+                {
+                    _progress = new LocalBackupProgress();
+                    _backupController = new BackupAsync(new LocalBackupProgressReporter(this), _progress);
+                    _backupController.BackupStopped += _backupController_BackupStopped;
+                    _backupController.BackupPaused += _backupController_BackupPaused;
+                    _backupController.BackupRunning += _backupController_BackupRunning;
+                }
             }
 
             if (_backupController.runBackup(true) == RunBackupReturnCode.LICENCE_ERROR)
             {
-                dropHolder.Clear();
+                lock (dropHolder)
+                {
+                    dropHolder.Clear();
+                }
             }
 
             // Clear both queueing-done flags before new paths are enqueued. The grabber sets them
@@ -299,18 +306,26 @@ namespace RalraRex.Panels
         {
             try
             {
-                // Only one grabber runs at a time. If one is still alive, it will pick up the
-                // newly enqueued drop itself.
-                if (grabberThread != null && grabberThread.IsAlive)
+                // Only one grabber runs at a time. If one is still set, it will pick up the
+                // newly enqueued drop itself: a grabber that finds the queue empty clears the
+                // field under the same lock before it exits.
+                lock (dropHolder)
                 {
-                    return;
-                }
+                    if (grabberThread != null && grabberThread.IsAlive)
+                    {
+                        return;
+                    }
 
-                grabberThread = new Thread(addItemsToQueue);
-                grabberThread.IsBackground = true;
-                grabberThread.Name = "dragDropGrabberThread";
-                grabberThread.Priority = ThreadPriority.Lowest;
-                grabberThread.Start();
+                    // A grabber that found the queue empty has marked queueing done; the new one
+                    // has the drop just enqueued to add.
+                    _backupController._queueingDone = false;
+                    _progress.queueingComplete = false;
+                    grabberThread = new Thread(addItemsToQueue);
+                    grabberThread.IsBackground = true;
+                    grabberThread.Name = "dragDropGrabberThread";
+                    grabberThread.Priority = ThreadPriority.Lowest;
+                    grabberThread.Start();
+                }
             }
             catch (Exception)
             {
@@ -325,11 +340,15 @@ namespace RalraRex.Panels
                 // starts a fresh grabber through startDropGrabbing.
                 while (!_backupController._threadStop)
                 {
-                    if (dropHolder.Count == 0)
+                    lock (dropHolder)
                     {
-                        _backupController._queueingDone = true;
-                        _progress.queueingComplete = true;
-                        return;
+                        if (dropHolder.Count == 0)
+                        {
+                            _backupController._queueingDone = true;
+                            _progress.queueingComplete = true;
+                            grabberThread = null;
+                            return;
+                        }
                     }
 
                     string[] files = null;

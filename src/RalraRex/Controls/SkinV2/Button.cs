@@ -32,6 +32,10 @@ namespace RalraRex.Controls.SkinV2
             {
                 components.Dispose();
             }
+            if (disposing)
+            {
+                _stringFormat.Dispose();
+            }
             base.Dispose(disposing);
         }
 
@@ -185,12 +189,12 @@ namespace RalraRex.Controls.SkinV2
                         }
                         else
                         {
-                            e.Graphics.DrawImage(this.hoverIcon, w - _iconLeftPadding - this.hoverIcon.Width, iconTop);
+                            e.Graphics.DrawImage(this.hoverIcon, w - _iconLeftPadding - this.hoverIcon.Width + ((mouseDown) ? 1 : 0), iconTop);
                         }
                     }
                     if (_showIconSeperator && _icon != null)
                     {
-                        using (Pen p = new Pen(_buttonStyle.BORDER))
+                        using (Pen p = new Pen(buttonStyle.BORDER))
                         {
                             int seperatorPosX = 0;
                             if (_leftAlignIcon)
@@ -222,7 +226,9 @@ namespace RalraRex.Controls.SkinV2
                             textLeft = 1;
                     }
                     textLeft += ((mouseDown) ? 1 : 0);
-                    if (_leftAlignIcon)
+                    // Without an icon the text takes the whole width, whichever side the icon is
+                    // set to.
+                    if (_leftAlignIcon || _icon == null)
                     {
                         // textRight is passed as the rectangle width, not as a right edge.
                         textRight = w - textLeft + ((mouseDown) ? 1 : 0);

@@ -17,6 +17,10 @@ namespace RalraRex.Controls.SkinV2
             {
                 components.Dispose();
             }
+            if (disposing && (bgImageCache != null))
+            {
+                bgImageCache.Dispose();
+            }
             base.Dispose(disposing);
         }
 
@@ -50,7 +54,12 @@ namespace RalraRex.Controls.SkinV2
                 bgImageCache = null;
             }
             // The old bitmap is disposed before it is replaced, so resizing does not keep earlier
-            // bitmaps alive. A width or height of zero makes new Bitmap throw.
+            // bitmaps alive. A width or height of zero would make new Bitmap throw, so no cache is
+            // built until the panel has an area.
+            if (Width <= 0 || Height <= 0)
+            {
+                return;
+            }
             bgImageCache = new Bitmap(Width, Height);
             Color borderColor = Color.FromArgb(180, 180, 191, 197);
             using (Graphics graphics = Graphics.FromImage(bgImageCache))
