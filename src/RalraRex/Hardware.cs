@@ -35,6 +35,8 @@ namespace RalraRex
                         catch(Exception e) { break; }
                     }
                 }
+                managCollec.Dispose();
+                managClass.Dispose();
                 return cpu;
             }
             catch (Exception e)

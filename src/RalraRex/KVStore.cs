@@ -41,8 +41,14 @@ namespace RalraRex
             DataController dataCon = new DataController(dbPath, RalraRex.DatabaseV2.DB.settings);
             KeyValueStore kvp = new KeyValueStore();
             kvp.Key = key.ToString();
-            kvp.Load(dataCon);
-            dataCon.Dispose();
+            try
+            {
+                kvp.Load(dataCon);
+            }
+            finally
+            {
+                dataCon.Dispose();
+            }
             return kvp;
         }
 
@@ -51,9 +57,10 @@ namespace RalraRex
         /// </summary>
         public static Int32 SetValue(KVKey key, String value)
         {
+            DataController dataCon = null;
             try
             {
-                DataController dataCon = new DataController(dbPath, RalraRex.DatabaseV2.DB.settings);
+                dataCon = new DataController(dbPath, RalraRex.DatabaseV2.DB.settings);
                 KeyValueStore kvp = new KeyValueStore();
                 kvp.Populate(key.ToString(), value);
                 Int32 Res = kvp.Save(dataCon);
@@ -63,6 +70,8 @@ namespace RalraRex
             }
             catch (Exception e)
             {
+                if (dataCon != null)
+                    dataCon.Dispose();
                 return 0;
             }
 

@@ -148,8 +148,11 @@ namespace RalraRex {
             try {
                 Int32.TryParse(cmd.ExecuteScalar().ToString(), out res);
             }
-            catch (Exception) {
-                //don't act on this
+            catch (Exception e) {
+                // An unknown count must not turn an update into a second row.
+                Utilities.Logger.logException(e, Utilities.Logger.LogFile.STACK_BASE);
+                cmd.Dispose();
+                return 0;
             }
             cmd.Dispose();
 
@@ -216,6 +219,7 @@ namespace RalraRex {
                     ++i;
                 }
             }
+            reader.Close();
             cmd.Dispose();
             return ret;
         }

@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Runtime.InteropServices;
 using RalraRex;
 using RalraRex.Database;
 using RalraRex.DatabaseV2;
@@ -63,6 +65,30 @@ namespace RalraRex.Tests
                 loaded.Load(dc);
                 Assert.Equal(new byte[] { 1, 2, 3 }, loaded.sig);
             }
+        }
+
+        [Fact]
+        public void SignatureHashOfAResourceWithNoRowIsEmpty()
+        {
+            var getSigHash = typeof(StackBase).Assembly.GetType("RalraRex.DatabaseV2.CommonQueries").GetMethod("getSigHash");
+            Assert.Equal("", getSigHash.Invoke(null, new object[] { -1L }));
+        }
+
+        [DllImport("libc")]
+        static extern int readlink(string path, byte[] buf, int size);
+
+        [Fact]
+        public void LoadedRowLeavesTheDatabaseFileFreeOnceTheControllerIsDisposed()
+        {
+            string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".db");
+            var dc = new DataController(path, DB.sig_cache);
+            new signature { resourceId = "r", sig = new byte[] { 1 } }.Save(dc);
+            Assert.True(new signature { resourceId = "r" }.Load(dc));
+            dc.Dispose();
+            // No descriptor of this process still names the database file.
+            var buf = new byte[4096];
+            Assert.DoesNotContain(Directory.GetFiles("/proc/self/fd"), f => System.Text.Encoding.UTF8.GetString(buf, 0, Math.Max(0, readlink(f, buf, buf.Length))) == path);
+            File.Delete(path);
         }
     }
 }

@@ -63,6 +63,12 @@ namespace RalraRex.Tests
 
                 // A stop asked for inside a subfolder ends the whole walk.
                 Assert.False(FileSystemIterator.RecurseFileSystem(Path.Combine(root, "deep"), i => { stop = true; return true; }, d => true, null, ref stop));
+
+                // So does a file handler's stop inside a subfolder: the walk reports it stopped.
+                stop = false;
+                int handled = 0;
+                Assert.False(FileSystemIterator.RecurseFileSystem(Path.Combine(root, "deep"), i => { handled++; return false; }, d => true, null, ref stop));
+                Assert.Equal(1, handled);
             }
             finally
             {

@@ -71,13 +71,19 @@ namespace RalraRex.Database
             catch (Exception)
             {
             }
+            finally
+            {
+                command.Connection.Dispose();
+                command.Dispose();
+            }
 
             return affected;
         }
 
         /// <summary>
         /// A failure to open the connection is not caught and reaches the caller, while a failed
-        /// query returns null. The caller must dispose the reader to close the connection.
+        /// query returns null and closes the connection. The caller must dispose the reader to close
+        /// the connection.
         /// </summary>
         public SQLiteDataReader executeReader(string dbPath, string commandText)
         {
@@ -98,7 +104,8 @@ namespace RalraRex.Database
             }
             catch (Exception)
             {
-
+                command.Connection.Dispose();
+                command.Dispose();
             }
             return reader;
         }

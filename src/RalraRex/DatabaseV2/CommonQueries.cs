@@ -36,11 +36,18 @@ namespace RalraRex.DatabaseV2
             // The id is a long, so putting it into the query text cannot break out of the quoted
             // literal.
             var query = "SELECT sighash FROM signature WHERE resourceId ='" + resourceId + "'";
-            var temp = dc.GetOne(query).ToString();
- 
-            // The controller is released before the result is checked, so the returned value must
-            // not depend on it.
-            dc.Dispose();
+            string temp;
+            try
+            {
+                // No row gives null, and a NULL sighash gives "".
+                temp = dc.GetOne(query)?.ToString();
+            }
+            finally
+            {
+                // The controller is released before the result is checked, so the returned value must
+                // not depend on it.
+                dc.Dispose();
+            }
             if (temp != null)
             {
                 return (string)temp;

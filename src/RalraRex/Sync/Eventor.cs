@@ -24,6 +24,10 @@ namespace RalraRex.Sync
 
         protected string _syncPath;
 
+        protected FileSystemWatcher _fileWatcher;
+
+        protected FileSystemWatcher _folderWatcher;
+
         public Eventor()
         {
             this._queueMarshall = new QueueMarshall(Initiator.EVENTOR);
@@ -54,15 +58,15 @@ namespace RalraRex.Sync
         }
 
         /// <summary>
-        /// The watchers are locals that stay reachable only through their event subscriptions; the
-        /// thread ends as soon as this method returns.
+        /// The watchers are kept in fields so they stay alive and keep raising events after the
+        /// thread ends, as soon as this method returns.
         /// </summary>
         private void listen()
         {
             // Create a new FileSystemWatcher and set its properties.
             FileSystemWatcher fileWatcher = new FileSystemWatcher();
             // 64 KB event buffer (4096 * 16); bursts that exceed it raise Error, and that handler
-            // does nothing.
+            // logs the lost changes.
             fileWatcher.InternalBufferSize = (4096*16);
             fileWatcher.IncludeSubdirectories = true;
             fileWatcher.Path = this._syncPath;
@@ -101,6 +105,9 @@ namespace RalraRex.Sync
 
             //Subscribe to the buffer overflow problems warn
             folderWatcher.Error += new ErrorEventHandler(fileWatcher_Error);
+
+            this._fileWatcher = fileWatcher;
+            this._folderWatcher = folderWatcher;
         }
 
         private void fileWatcher_Changed(object sender, FileSystemEventArgs e)
@@ -154,6 +161,7 @@ namespace RalraRex.Sync
 
         private void fileWatcher_Error(object sender, ErrorEventArgs e)
         {
+            Utilities.Logger.logException(e.GetException(), Utilities.Logger.LogFile.SYNC);
         }
 
     }

@@ -250,7 +250,7 @@ namespace RalraRex.Sync
                     if (String.IsNullOrEmpty(resourceIdAcq) && (actionType == ActionType.DELETE))
                     {
                         resourceIdAcq = StandardQueries.executeScalarString(string.Format("SELECT resourceId FROM outAction WHERE newPath = '{0}';", DBUtils.sqliteEscapeString(newPath)), DB.queues);
-                        StandardQueries.executeNonQuery(string.Format("UPDATE outAction SET actionType = {0}, oldPath = '{1}', newPath = '{1}', resourceId = '{2}' WHERE newPath like '{1}';",
+                        StandardQueries.executeNonQuery(string.Format("UPDATE outAction SET actionType = {0}, oldPath = '{1}', newPath = '{1}', resourceId = '{2}' WHERE newPath = '{1}';",
                             (int)actionType, DBUtils.sqliteEscapeString(newPath), DBUtils.sqliteEscapeString(resourceIdAcq)), DB.queues);
                         return;
                     }
@@ -307,7 +307,7 @@ namespace RalraRex.Sync
         {
             // The length check stops an empty path from matching every row that has an empty
             // newPath.
-            string whereStatement = string.Format("resourceId='{0}' OR (newPath like '{1}' AND length('{1}')!=0)", DBUtils.sqliteEscapeString(resourceId), DBUtils.sqliteEscapeString(filePath));
+            string whereStatement = string.Format("resourceId='{0}' OR (newPath = '{1}' AND length('{1}')!=0)", DBUtils.sqliteEscapeString(resourceId), DBUtils.sqliteEscapeString(filePath));
             QueueState queueState = QueueState.NONE;
 
             if (StandardQueries.countOnly(QF.select("inAction", "Count(*)", whereStatement, ""), DB.queues) != 0)
@@ -328,7 +328,7 @@ namespace RalraRex.Sync
                 queueState |= QueueState.DOWNLOAD;
             }
 
-            whereStatement = string.Format("resourceId='{0}' OR (filePath like '{1}' AND length('{1}')!=0)", DBUtils.sqliteEscapeString(resourceId), DBUtils.sqliteEscapeString(filePath));
+            whereStatement = string.Format("resourceId='{0}' OR (filePath = '{1}' AND length('{1}')!=0)", DBUtils.sqliteEscapeString(resourceId), DBUtils.sqliteEscapeString(filePath));
             if (StandardQueries.countOnly(QF.select("up", "Count(*)", whereStatement, ""), DB.queues) != 0)
             {
                 queueState |= QueueState.UPLOAD;

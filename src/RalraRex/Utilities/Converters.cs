@@ -30,7 +30,8 @@ namespace RalraRex.Utilities
             // Get absolute value
             string suffix;
             string prefix = (bytes < 0 ? "-" : "");
-            double readable = (bytes < 0 ? -bytes : bytes);
+            bytes = (bytes < 0 ? -bytes : bytes);
+            double readable = bytes;
 
             // Convert to the appropriate suffix and order of magnitude
             if (bytes >= 0x1000000000000000)
@@ -170,9 +171,10 @@ namespace RalraRex.Utilities
             {
                 var imgBytes = Convert.FromBase64String(base64Image);
 
-                // construct the memory stream with the original image
-                using (var imageStream = new MemoryStream(imgBytes))
-                    return Image.FromStream(imageStream);
+                // construct the memory stream with the original image; the stream must stay open
+                // for the lifetime of the returned image
+                var imageStream = new MemoryStream(imgBytes);
+                return Image.FromStream(imageStream);
             }
             catch (Exception)
             {
@@ -219,11 +221,12 @@ namespace RalraRex.Utilities
         }
 
         /// <summary>
-        /// Encodes in the image's own format, falling back to PNG only when RawFormat is null.
+        /// Encodes in the image's own format, falling back to PNG when RawFormat is null or an
+        /// in-memory bitmap, which has no encoder.
         /// </summary>
         public static string imageToBase64String(Image image)
         {
-            return imageToBase64String(image, image.RawFormat == null ? ImageFormat.Png : image.RawFormat);
+            return imageToBase64String(image, image.RawFormat == null || image.RawFormat.Equals(ImageFormat.MemoryBmp) ? ImageFormat.Png : image.RawFormat);
         }
 
         public static string iconToBase64String(Icon icon)

@@ -104,7 +104,7 @@ namespace RalraRex.Utilities
 
                         if (!continueProcessing)
                         {
-                            return true;
+                            return false;
                         }
                     }
                 }
